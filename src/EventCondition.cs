@@ -101,7 +101,7 @@ public class EventCondition
     /// being resolved and are read only by WAS_ITEM_USED and WERE_ITEMS_REMOVED_BY_DECISION.
     /// parentEvent is read only by HAS_EVENT_REQUIRED_ITEMS.
     /// </summary>
-    public bool Test( SurvivalEvent parentEvent, string itemUsed, bool itemsRemoved )
+    public bool Test( SurvivalEvent parentEvent, string itemUsed = null, bool itemsRemoved = false )
     {
 
         // IF we have a chance below 100, roll

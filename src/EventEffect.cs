@@ -256,7 +256,7 @@ public class EventEffect
 		}
 	}
 
-	public bool Test(SurvivalEvent parentEvent, string itemUsed, bool itemsRemoved)
+	public bool Test(SurvivalEvent parentEvent, string itemUsed = null, bool itemsRemoved = false)
 	{
 		bool? flag = default(bool?);
 		for (int i = 0; i < _conditions.Count; i++)

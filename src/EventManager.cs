@@ -784,7 +784,7 @@ public class EventManager : ISaveable
 
     public void SelectEvent(bool skipDecisions = false, bool skipExpeditions = false, int day = 0, bool preRun = false)
     {
-        SurvivalData data = this.SurvivalControl.Data;
+        GameSessionData data = this.SurvivalControl.Data;
         if (CustomEvents.Count > 0)
         {
             SetEvent(_customEvents[0]);

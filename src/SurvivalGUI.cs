@@ -253,7 +253,7 @@ public class SurvivalGUI : ISaveable
             _eventExpeditionCharCustomTextLabel.Text = Settings.Data.LocalizationManager.GetValue(text);
     }
 
-    public void ShowEventExpeditionPanel(bool show, bool showChar, Character character)
+    public void ShowEventExpeditionPanel(bool show, bool showChar = false, Character character = null)
     {
         _eventExpeditionPanel.IsVisible = show;
         var inventory = _eventExpeditionPanel.Find("InventoryPanel");
@@ -384,7 +384,7 @@ public class SurvivalGUI : ISaveable
         return match;
     }
 
-    public void ShowEventItemDecisionPanel(bool show, bool showItem, Item item, bool foodItem, bool waterItem)
+    public void ShowEventItemDecisionPanel(bool show, bool showItem = false, Item item = null, bool foodItem = false, bool waterItem = false)
     {
         dfPanel panel = null;
         var currentEvent = SurvivalControl.TheEventManager.CurrentEvent;

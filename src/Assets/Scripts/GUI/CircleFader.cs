@@ -28,7 +28,7 @@ namespace Assets.Scripts.GUI
 
         private void Awake()
         {
-            if (Loading.Loader)
+            if (FindObjectOfType<Loading.Loader>())
             {
                 // Registers with the loader so transitions can drive this fader.
                 Loading.Loader.CircleFader = this;

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AudioEntry
+{
+    public AudioEntry(AudioClip clip)
+    {
+        Clip = clip;
+    }
+
+    public AudioClip Clip { get; private set; }
+}

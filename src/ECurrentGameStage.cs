@@ -1,0 +1,6 @@
+public enum ECurrentGameStage
+{
+    NONE,
+    SURVIVAL,
+    CONCLUSION
+}

@@ -1,0 +1,6 @@
+public enum EGameDifficulty
+{
+    EASY,
+    NORMAL,
+    HARD
+}

@@ -1,0 +1,8 @@
+public enum EGameType
+{
+    TUTORIAL,
+    SCAVENGE,
+    SURVIVAL,
+    CHALLENGE_SCAVENGE,
+    CHALLENGE_SURVIVAL
+}

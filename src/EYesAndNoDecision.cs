@@ -1,0 +1,6 @@
+public enum EYesAndNoDecision
+{
+    NONE,
+    YES,
+    NO
+}

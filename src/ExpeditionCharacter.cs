@@ -1,0 +1,54 @@
+using UnityEngine;
+
+/// <summary>
+/// A character in the expedition panel: a click chooses who goes (or, clicked again, nobody).
+/// </summary>
+public class ExpeditionCharacter : MonoBehaviour
+{
+    [SerializeField]
+    private string _characterName = string.Empty;
+
+    [SerializeField]
+    private dfControl _selection;
+
+    private SurvivalControl _survivalControl;
+
+    private SurvivalControl SurvivalControl
+    {
+        get
+        {
+            if (!_survivalControl)
+                _survivalControl = GlobalTools.GetController<SurvivalControl>();
+            return _survivalControl;
+        }
+    }
+
+    public Character DecisionChar
+    {
+        get { return SurvivalControl.TheCharacterManager.GetCharacter(_characterName); }
+    }
+
+    /// <summary>
+    /// Shows the character as not chosen.
+    /// </summary>
+    public void Reset()
+    {
+        _selection.IsVisible = false;
+    }
+
+    private void OnClick()
+    {
+        EventManager eventManager = SurvivalControl.TheEventManager;
+        if (_selection.IsVisible)
+        {
+            eventManager.LastExpeditionChar = null;
+            Reset();
+            return;
+        }
+        if (!SurvivalControl.TheCharacterManager.IsCharAvailable(_characterName))
+            return;
+        eventManager.LastExpeditionChar = DecisionChar;
+        SurvivalControl.TheSurvivalGUI.ShowEventExpeditionPanel(true, true, DecisionChar);
+        _selection.IsVisible = true;
+    }
+}
