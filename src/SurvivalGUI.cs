@@ -712,7 +712,7 @@ public class SurvivalGUI : ISaveable
                 if (start >= 0)
                 {
                     var end = escaped ? start : start + 1;
-                    for (; char.IsLetterOrDigit(text[end]) || text[end] == '_'; end++)
+                    for (; end < text.Length && (char.IsLetterOrDigit(text[end]) || text[end] == '_'); end++)
                     {
                         if (escaped)
                             escaped = false;
