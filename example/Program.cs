@@ -23,7 +23,9 @@ public static class Game
     /// <summary>The journal page as the console last printed it.</summary>
     public static string PrintedJournal { get; private set; }
 
-    public static void Boot(bool continueSaved, bool challenge = false)
+    /// <summary>Starts the game; a challenge game takes its own events from the Resources folder
+    /// customEvents.</summary>
+    public static void Boot(bool continueSaved, string customEvents = null)
     {
         Engine.Reset();
         MainMenuAsked = false;
@@ -37,10 +39,10 @@ public static class Game
             Console.WriteLine("The main menu was asked for. It is not part of this code: the example ends here.");
         });
         var session = new GameObject("GameSessionData").AddComponent<GameSessionData>();
-        if (challenge)
+        if (customEvents != null)
         {
             session.Setup.GameType = EGameType.CHALLENGE_SURVIVAL;
-            session.CustomEventsPath = "Events/Challenge";
+            session.CustomEventsPath = customEvents;
         }
         session.ToLoad = continueSaved;
         new GameObject("Loader").AddComponent<Loader>();
@@ -223,7 +225,7 @@ public static class Program
 
     public static void Main(string[] args)
     {
-        Game.Boot(args.Contains("--continue"), args.Contains("--challenge"));
+        Game.Boot(args.Contains("--continue"), args.Contains("--challenge") ? "Events/Challenge" : null);
         Console.WriteLine(Help);
         string line;
         while (!Game.MainMenuAsked && (line = Console.ReadLine()) != null)

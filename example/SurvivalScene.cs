@@ -123,6 +123,9 @@ public static class SurvivalScene
         Control<dfSprite>("dust", scene);
         foreach (string name in new[] { "rat", "cockroach", "boarded_door", "drawing" })
             Control<dfSprite>(name, scene, false);
+        foreach (string name in ItemNames)
+            if (name != "map")
+                Control<dfSprite>(name, scene, false);
         foreach (string name in Family)
         {
             Control<dfSprite>(name + "_decor_1", scene, false);

@@ -722,8 +722,8 @@ public class EventEffect
 			Item itemTemplate = SurvivalControl.TheItemManager.GetItemTemplate(SurvivalControl.Data.GetAvailableItems()[i]);
 			SurvivalControl.TheEventManager.AddRemovedItem(itemTemplate);
 		}
-		SurvivalControl.TheEventManager.AddFoodChange(SurvivalControl.TheRationManager.Food);
-		SurvivalControl.TheEventManager.AddWaterChange(SurvivalControl.TheRationManager.Water);
+		SurvivalControl.TheEventManager.AddFoodChange(-SurvivalControl.TheRationManager.Food);
+		SurvivalControl.TheEventManager.AddWaterChange(-SurvivalControl.TheRationManager.Water);
 		SurvivalControl.Data.RemoveAllItems();
 		SurvivalControl.TheRationManager.ResetRations(true, true);
 	}

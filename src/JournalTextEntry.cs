@@ -67,8 +67,8 @@ public class JournalTextEntry
         if (_entryType == EJournalTextEntryType.NONE)
             return;
         sb.Append(_text);
+        sb.Append(' ', _postSpacingWhitespaces);
         for (int i = 0; i < _postSpacingBreaks; i++)
             sb.Append(LineBreak);
-        sb.Append(' ', _postSpacingWhitespaces);
     }
 }

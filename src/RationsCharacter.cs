@@ -29,6 +29,17 @@ public class RationsCharacter : MonoBehaviour
         }
     }
 
+    private void Start()
+    {
+        SurvivalControl.OnDayStart += Refresh;
+    }
+
+    private void OnDestroy()
+    {
+        if (_survivalControl)
+            _survivalControl.OnDayStart -= Refresh;
+    }
+
     public Character DecisionChar
     {
         get { return SurvivalControl.TheCharacterManager.GetCharacter(_characterName); }
@@ -75,7 +86,8 @@ public class RationsCharacter : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows what the character is given, and the food and water left after the rations.
+    /// Shows what the character is given (nothing once the day has turned), and the food and
+    /// water left after the rations.
     /// </summary>
     public void Refresh()
     {

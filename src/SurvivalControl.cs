@@ -157,6 +157,10 @@ public class SurvivalControl : MonoBehaviour
     {
         _characterManager.Initialize();
         _eventManager.Initialize();
+    }
+
+    private void InitializeGUI()
+    {
         _survivalGUI.Initialize();
         _survivalGUI.EnableInteractionLayer(true, true);
     }
@@ -166,6 +170,7 @@ public class SurvivalControl : MonoBehaviour
         Data.Conclusion.ClearConclusionData();
         Data.DaysSurvived = 1;
         InitializeManagers();
+        InitializeGUI();
         _survivalGUI.AddTextEntry(_eventManager.GetIntroInfo(new List<string>()), EJournalTextEntryType.EVENT_DESCRIPTION, 2);
         _eventManager.ExecuteEvent(_eventManager.FindEvent("Startup"), Data.DaysSurvived, false, true);
         _eventManager.StartRescueStoryline();
@@ -175,7 +180,8 @@ public class SurvivalControl : MonoBehaviour
 
     /// <summary>
     /// Continues the saved game: the session's data and rations first, then the managers are
-    /// readied as for a new game, and the characters, events and journal take their saved state.
+    /// readied as for a new game, and the characters, events and journal take their saved state
+    /// before the GUI is readied with it.
     /// </summary>
     private void LoadGame()
     {
@@ -191,9 +197,11 @@ public class SurvivalControl : MonoBehaviour
                 character.LoadGame(bf, file);
             _eventManager.LoadGame(bf, file);
             _survivalGUI.LoadGame(bf, file);
+            InitializeGUI();
             InteractionLock = interactionLock;
         }
         _eventManager.PostInitialize();
+        _nextDayButton.IsVisible = _eventManager.SurvivalEventType != ESurvivalEventType.YES_NO_EVENT;
         foreach (Character character in _characterManager.GetCharacters(true))
             character.Show();
         _survivalGUI.SetStatusText();
@@ -268,6 +276,7 @@ public class SurvivalControl : MonoBehaviour
         explorer.GoOnExpedition(customTime ? current.CustomExpeditionTime : _eventManager.MinExpeditionTime,
             customTime ? current.CustomExpeditionTime : _eventManager.MaxExpeditionTime,
             current != null && current.IgnoreExpeditionEvent, current != null && current.IgnoreExpeditionRisks, false);
+        _survivalGUI.ResetExpeditionCustomCharText();
     }
 
     /// <summary>

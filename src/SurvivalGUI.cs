@@ -689,8 +689,7 @@ public class SurvivalGUI : ISaveable
         if (_statusPagesLabels != null && _statusPagesLabels.Length > 0)
         {
             var localizedText = LocalizeText(text);
-            if (localizedText.Length != text.Length)
-                _currentStatusTextRaw = text;
+            _currentStatusTextRaw = text;
             _currentStatusText = localizedText;
             for (var i = 0; i < _statusPagesLabels.Length; i++)
             {

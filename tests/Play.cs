@@ -19,10 +19,10 @@ public static class Play
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
     }
 
-    public static SurvivalControl NewGame(int seed = 7, bool challenge = false)
+    public static SurvivalControl NewGame(int seed = 7, string customEvents = null)
     {
         UnityEngine.Random.InitState(seed);
-        Game.Boot(false, challenge);
+        Game.Boot(false, customEvents);
         return SurvivalScene.Control;
     }
 
@@ -42,17 +42,43 @@ public static class Play
         Click("NextDayButton");
     }
 
+    /// <summary>Lets the days pass, answering no to any yes/no question.</summary>
+    public static void Days(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            if (Game.Click("NextDayButton") != null)
+            {
+                Click("ButtonNo");
+                NextDay();
+            }
+        }
+    }
+
     public static string Journal
     {
         get { return Game.Plain(SurvivalScene.Journal.Text); }
     }
 
-    /// <summary>An asset read by the engine stand-in from JSON written under Resources/Tests.</summary>
+    /// <summary>An asset read by the engine stand-in from JSON written under Resources/Tests
+    /// (single quotes stand for double ones).</summary>
     public static T Asset<T>(string name, string json) where T : UnityEngine.Object
     {
-        string folder = Path.Combine(Resources.Root, "Tests");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, name + ".json"), json.Replace('\'', '"'));
+        string file = Path.Combine(Resources.Root, "Tests", name + ".json");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, json.Replace('\'', '"'));
         return Resources.Load<T>("Tests/" + name);
+    }
+
+    /// <summary>A new challenge game whose custom events, one a day from day 1, are the given
+    /// JSON events (fields of SurvivalEvent, without braces).</summary>
+    public static SurvivalControl WithEvents(string folder, params string[] events)
+    {
+        string path = Path.Combine(Resources.Root, "Tests", folder);
+        if (Directory.Exists(path))
+            Directory.Delete(path, true);
+        for (int i = 0; i < events.Length; i++)
+            Asset<SurvivalEvent>(folder + "/" + i, "{'_name':'" + folder + i + "'," + events[i] + "}");
+        return NewGame(7, "Tests/" + folder);
     }
 }
