@@ -184,11 +184,31 @@ public static class Game
             foreach (string name in SurvivalScene.Family)
                 sb.AppendLine("  " + name + ": GiveFood_" + name + (Shown("FoodMark_" + name) ? "*" : string.Empty) + " GiveWater_" + name + (Shown("WaterMark_" + name) ? "*" : string.Empty) + " GiveMedkit_" + name + (Shown("MedkitMark_" + name) ? "*" : string.Empty));
         }
+        AppendShelter(sb);
         foreach (string tooltip in new[] { "Tooltip1", "Tooltip2" })
             if (Shown(tooltip))
                 sb.AppendLine("Tooltip: " + Plain(Text(tooltip)).Replace("\n", " / "));
         sb.Append(Shown("NextDayButton") ? "NextDayButton is shown." : "Answer the event first.");
         return sb.ToString();
+    }
+
+    /// <summary>The shelter as drawn: the objects shown, each character's parts and hat sprite,
+    /// the fan and the map mark.</summary>
+    private static void AppendShelter(StringBuilder sb)
+    {
+        Transform scene = GameObject.Find("Scene").transform;
+        var shown = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < scene.childCount; i++)
+        {
+            dfControl control = scene.GetChild(i).GetComponent<dfControl>();
+            if (!control.IsVisible)
+                continue;
+            string[] parts = control.Controls.Where(part => part.IsVisible)
+                .Select(part => part.name.EndsWith("_hat") ? ((dfSprite)part).SpriteName : part.name)
+                .Where(part => part.Length > 0).ToArray();
+            shown.Add(parts.Length > 0 ? control.name + "(" + string.Join(" ", parts) + ")" : control.name);
+        }
+        sb.AppendLine("Shelter: " + string.Join(" ", shown) + (SurvivalScene.Control.TheSurvivalGUI.FanOn ? " [fan running]" : string.Empty));
     }
 
     private static string Columns(string labels, string values)

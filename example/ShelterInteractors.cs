@@ -12,8 +12,8 @@ public static class ShelterInteractors
     {
         var interactors = new List<SurvivalInteractor>
         {
-            Interactor(layer, "SoupShelf", Bound(scene, "soup_shelf"), Interaction(ESurvivalInteractionType.REPORT_FOOD, "srv_int_soup", "srv_int_left")),
-            Interactor(layer, "WaterShelf", Bound(scene, "water_shelf"), Interaction(ESurvivalInteractionType.REPORT_WATER, "srv_int_water", "srv_int_left")),
+            Interactor(layer, "SoupShelf", Bound(scene, "soup_shelf"), Interaction(ESurvivalInteractionType.REPORT_FOOD, "srv_int_soup", "srv_int_cans")),
+            Interactor(layer, "WaterShelf", Bound(scene, "water_shelf"), Interaction(ESurvivalInteractionType.REPORT_WATER, "srv_int_water", "srv_int_bottles")),
             Interactor(layer, "Radio", Bound(scene, "radio_set"),
                 With(Interaction(ESurvivalInteractionType.PLAY_RADIO, "RadioStatic", "RadioNews1", "3", "1", "RadioNews2", "5", "1"), "_dayRunLimit", 3)),
             Interactor(layer, "Door", Bound(scene, "door"), Interaction(ESurvivalInteractionType.PLAY_SOUND, "Knocking")),

@@ -445,11 +445,11 @@ public class EventManager : ISaveable
         if (!GameSessionData.Instance.ToLoad)
         {
             _falloutEndDay = UnityEngine.Random.Range(_minFalloutTime, _maxFalloutTime);
-            _chanceToGetSickOnFallout = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionSicknessFalloutChance.Value;
-            _chanceToGetSickAfterFallout = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionSicknessPostFalloutChance.Value;
-            _endCountdownChanceIncrease = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionRaidersFollowChance.Value;
-            _chanceToBreakExpeditionInventory = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionInventoryDmgChance.Value;
         }
+        _chanceToGetSickOnFallout = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionSicknessFalloutChance.Value;
+        _chanceToGetSickAfterFallout = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionSicknessPostFalloutChance.Value;
+        _endCountdownChanceIncrease = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionRaidersFollowChance.Value;
+        _chanceToBreakExpeditionInventory = GameSessionData.Instance.GetCurrentDifficulty().ExpeditionInventoryDmgChance.Value;
 
         this.SurvivalControl.OnDayStart += OnDayStart;
         this.SurvivalControl.OnDayEnd += OnDayEnd;

@@ -120,13 +120,12 @@ public class SurvivalInteraction
     }
 
 	/// <summary>
-	/// Uses the delay stored by the previous run. A sound case below then overwrites Delay with its
-	/// clip length, which spaces out the run after this one.
+	/// A sound case below overwrites Delay with its clip length, so the next run waits until the
+	/// sound has played.
 	/// </summary>
 	public void Run(StringBuilder s1, StringBuilder s2)
 	{
 		string text = string.Empty;
-		this._nextRunTime = Time.time + this._delay;
 
 		this._timesRan++;
 
@@ -188,6 +187,8 @@ public class SurvivalInteraction
 			default:
 				break;
 		}
+
+		this._nextRunTime = Time.time + this._delay;
 
         // Only a non-empty result replaces LastResult, so the interactor keeps showing the
         // previous text when a run yields nothing.
