@@ -630,12 +630,12 @@ public class EventCondition
 
     bool DaysPassedAbove()
     {
-        return SurvivalControl.Data.DaysSurvived < _value;
+        return SurvivalControl.Data.DaysSurvived > _value;
     }
 
     bool DaysPassedBelow()
     {
-        return SurvivalControl.Data.DaysSurvived > _value;
+        return SurvivalControl.Data.DaysSurvived < _value;
     }
 
     bool TestFlag()

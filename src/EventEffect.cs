@@ -1111,7 +1111,7 @@ public class EventEffect
 	{
 		bool flag = Convert.ToBoolean(_value);
 		// Protection blocks only making a character gone. Bringing one back still runs.
-		if (protection && !flag)
+		if (protection && flag)
 		{
 			return false;
 		}

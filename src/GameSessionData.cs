@@ -205,7 +205,17 @@ public class GameSessionData : MonoBehaviour, ISaveable
         get { return _reportedItems; }
     }
 
+    /// <summary>
+    /// How many of the item are in stock; for food and water, the whole units of the rations.
+    /// </summary>
     public int GetAvailableItemCount(string name)
+    {
+        if (name == "food" || name == "water")
+            return Mathf.FloorToInt(name == "food" ? SurvivalControl.TheRationManager.Food : SurvivalControl.TheRationManager.Water);
+        return Count(name);
+    }
+
+    private int Count(string name)
     {
         int count;
         return _items.TryGetValue(name, out count) ? count : 0;
@@ -229,12 +239,12 @@ public class GameSessionData : MonoBehaviour, ISaveable
     /// </summary>
     public Item GetAvailableItem(string name)
     {
-        return GetAvailableItemCount(name) > 0 ? SurvivalControl.TheItemManager.GetItemTemplate(name) : null;
+        return Count(name) > 0 ? SurvivalControl.TheItemManager.GetItemTemplate(name) : null;
     }
 
     public bool IsAvailable(string name, bool includeExplorers)
     {
-        return GetAvailableItemCount(name) > 0 || (includeExplorers && Explorers().Any(c => c.HasInInventory(name)));
+        return Count(name) > 0 || (includeExplorers && Explorers().Any(c => c.HasInInventory(name)));
     }
 
     private IEnumerable<Character> Explorers()
@@ -248,7 +258,7 @@ public class GameSessionData : MonoBehaviour, ISaveable
     /// </summary>
     public bool UseAvailableItem(string name, bool damage = false)
     {
-        int count = GetAvailableItemCount(name);
+        int count = Count(name);
         if (count <= 0)
             return false;
         if (count == 1)
@@ -262,7 +272,7 @@ public class GameSessionData : MonoBehaviour, ISaveable
 
     public void AddAvailableItem(string name, int count, bool report)
     {
-        _items[name] = GetAvailableItemCount(name) + count;
+        _items[name] = Count(name) + count;
         if (report)
             _reportedItems.Add(name);
     }
