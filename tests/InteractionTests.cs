@@ -45,7 +45,7 @@ public class InteractionTests
     /// <summary>Clicks the radio once the last broadcast (a second long) has ended.</summary>
     private static string Radio()
     {
-        Engine.Run(1.1f);
+        Game.Frames(33);
         return Printed(() => Play.Click("Radio"));
     }
 
@@ -130,7 +130,7 @@ public class InteractionTests
         Play.NewGame();
         Assert.Contains(sound, Printed(() => Play.Click(interactor)));
         Assert.DoesNotContain(sound, Printed(() => Play.Click(interactor)));
-        Engine.Run(1f);
+        Game.Frames(30);
         Assert.Contains(sound, Printed(() => Play.Click(interactor)));
     }
 
@@ -151,7 +151,7 @@ public class InteractionTests
     {
         Play.NewGame();
         Assert.Contains("~ sound: Knocking", Printed(() => Play.Click("Hatch")));
-        Engine.Run(1f);
+        Game.Frames(30);
         Set(GameObject.Find("Hatch").GetComponent<SurvivalInteractor>(), "_active", true);
         Assert.DoesNotContain("~ sound: Knocking", Printed(() => Play.Click("Hatch")));
     }

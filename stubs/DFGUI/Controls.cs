@@ -199,12 +199,10 @@ public class dfAtlas : ScriptableObject
 public class dfTweenPlayableBase : MonoBehaviour
 {
     public bool IsPlaying { get; private set; }
-    public int PlayCount { get; private set; }
 
     public void Play()
     {
         IsPlaying = true;
-        PlayCount++;
     }
 
     public void Stop()

@@ -16,7 +16,6 @@ namespace UnityEngine
         {
             SceneManager.LoadPending();
             Time.frameCount++;
-            Time.deltaTime = FrameTime;
             Time.time += FrameTime;
             List<MonoBehaviour> behaviours = ActiveBehaviours();
             foreach (MonoBehaviour mb in behaviours)
@@ -43,18 +42,6 @@ namespace UnityEngine
                 }
             }
             SceneManager.LoadPending();
-        }
-
-        public static void Frames(int count)
-        {
-            for (int i = 0; i < count; i++)
-                Frame();
-        }
-
-        /// <summary>Runs frames until the given number of seconds has passed.</summary>
-        public static void Run(float seconds)
-        {
-            Frames(Mathf.CeilToInt(seconds / FrameTime));
         }
 
         /// <summary>True while a coroutine of an active behaviour has not finished.</summary>
@@ -160,7 +147,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
+        internal static int frameCount;
     }
 }

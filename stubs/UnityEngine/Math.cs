@@ -158,11 +158,6 @@ namespace UnityEngine
             return (int)Math.Floor(f);
         }
 
-        public static int CeilToInt(float f)
-        {
-            return (int)Math.Ceiling(f);
-        }
-
         public static int RoundToInt(float f)
         {
             return (int)Math.Round(f, MidpointRounding.ToEven);

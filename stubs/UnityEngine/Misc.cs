@@ -13,11 +13,6 @@ namespace UnityEngine
             Console.WriteLine(message);
         }
 
-        public static void LogWarning(object message)
-        {
-            Console.WriteLine("Warning: " + message);
-        }
-
         public static void LogError(object message)
         {
             Console.WriteLine("Error: " + message);
@@ -78,19 +73,11 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
-
-        public Shader shader { get; }
 
         public void SetFloat(string propertyName, float value)
         {
             _floats[propertyName] = value;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            return _floats.TryGetValue(propertyName, out float value) ? value : 0f;
         }
     }
 
@@ -98,7 +85,7 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public bool isPlaying { get; private set; }
+        private bool _playing;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
 
@@ -109,15 +96,15 @@ namespace UnityEngine
 
         public void PlayDelayed(float delay)
         {
-            isPlaying = true;
+            _playing = true;
             Console.WriteLine("~ sound: " + (clip ? clip.name : "(none)") + (loop ? " (loop)" : string.Empty) + (delay > 0f ? " after " + delay + " s" : string.Empty));
         }
 
         public void Stop()
         {
-            if (isPlaying)
+            if (_playing)
                 Console.WriteLine("~ sound stopped: " + (clip ? clip.name : "(none)"));
-            isPlaying = false;
+            _playing = false;
         }
     }
 

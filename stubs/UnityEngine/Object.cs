@@ -108,11 +108,6 @@ namespace UnityEngine
             return gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void SendMessage(string methodName)
-        {
-            gameObject.SendMessage(methodName);
-        }
-
         internal void DestroyComponent()
         {
             if (destroyed)
@@ -127,11 +122,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-
-        public bool isActiveAndEnabled
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -158,12 +148,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in coroutines)
-                c.done = true;
-            coroutines.Clear();
-        }
     }
 
     public class ScriptableObject : Object
@@ -195,11 +179,6 @@ namespace UnityEngine
         public GameObject gameObject
         {
             get { return this; }
-        }
-
-        public bool activeSelf
-        {
-            get { return _activeSelf; }
         }
 
         public bool activeInHierarchy
