@@ -175,7 +175,7 @@ public static class Game
             sb.AppendLine("Expedition: " + Plain(Text(Shown("ExpeditionCustomQuestion") ? "ExpeditionCustomQuestion" : "ExpeditionQuestion")) + " " + Plain(Text("ExpeditionStatus")));
             foreach (string name in SurvivalScene.Family)
                 sb.AppendLine("  Send_" + name + (Shown("Send_" + name + "_Chosen") ? " (chosen) " : " ") + Plain(Text("Outlook_" + name)));
-            AppendShown(sb, "InventoryPanel", SurvivalScene.ItemNames.Select(n => "Take_" + n).ToArray());
+            AppendShown(sb, "InventoryPanel", SurvivalScene.ItemNames.Select(n => "Take_" + n).Where(Shown).Select(n => Shown(n + "_Chosen") ? n + "(chosen)" : n).ToArray());
         }
         if (Shown("RationPanel"))
         {

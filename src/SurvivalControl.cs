@@ -167,12 +167,13 @@ public class SurvivalControl : MonoBehaviour
 
     private void NewGame()
     {
-        Data.Conclusion.ClearConclusionData();
         Data.DaysSurvived = 1;
         InitializeManagers();
         InitializeGUI();
         _survivalGUI.AddTextEntry(_eventManager.GetIntroInfo(new List<string>()), EJournalTextEntryType.EVENT_DESCRIPTION, 2);
         _eventManager.ExecuteEvent(_eventManager.FindEvent("Startup"), Data.DaysSurvived, false, true);
+        // What the family took down into the shelter is not brought back from outside.
+        Data.Conclusion.ClearConclusionData();
         _eventManager.StartRescueStoryline();
         _eventManager.PostInitialize();
         PrepareDay();

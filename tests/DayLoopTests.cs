@@ -16,6 +16,7 @@ public class DayLoopTests
         SurvivalControl control = Play.NewGame();
         Assert.Equal(1, control.Data.DaysSurvived);
         Assert.True(control.TheRationManager.Food > 0 && control.TheRationManager.Water > 0);
+        Assert.Equal(0, control.Data.Conclusion.ItemsBroughtBack);
         Assert.True(control.TheEventManager.IsEventScheduled("RescueRadio"));
         Assert.True(control.TheEventManager.IsEventScheduled("RebuildCall"));
         Assert.NotEmpty(Play.Journal);
