@@ -486,11 +486,10 @@ public class SurvivalControl : MonoBehaviour
         _survivalGUI.ShowControl("ButtonNo", !yes, 1f, 0.3f);
     }
 
-    public GameObject ShowItem(string name, bool show, GameObject parent = null)
+    public void ShowItem(string name, bool show, GameObject parent = null)
     {
-        GameObject item = _survivalGUI.ShowItem(name, show, parent);
+        _survivalGUI.ShowItem(name, show, parent);
         RefreshInteractors();
-        return item;
     }
 
     public void ShowItem(GameObject item, bool show)
