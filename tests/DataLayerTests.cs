@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Settings;
 using Xunit;
@@ -157,19 +156,12 @@ public class DataLayerTests
     [Fact]
     public void AchievementIsUnlockedOnce()
     {
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
+        string printed = Play.Printed(() =>
         {
             Data.PlayerProfile.UnlockAchievement("ACH_TEST_ONCE");
             Data.PlayerProfile.UnlockAchievement("ACH_TEST_ONCE");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Single(output.ToString().Split('\n'), line => line.Contains("ACH_TEST_ONCE"));
+        });
+        Assert.Single(printed.Split('\n'), line => line.Contains("ACH_TEST_ONCE"));
     }
 
     [Fact]

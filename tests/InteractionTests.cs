@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 using static SceneTools;
@@ -11,17 +10,6 @@ using static SceneTools;
 /// </summary>
 public class InteractionTests
 {
-    /// <summary>What the console printed while the action ran.</summary>
-    private static string Printed(Action action)
-    {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return printed.ToString();
-    }
-
     private static dfLabel Tip(int number)
     {
         return GameObject.Find("Tooltip" + number).GetComponent<dfLabel>();
@@ -46,7 +34,7 @@ public class InteractionTests
     private static string Radio()
     {
         Game.Frames(33);
-        return Printed(() => Play.Click("Radio"));
+        return Play.Printed(() => Play.Click("Radio"));
     }
 
     [Fact]
@@ -68,12 +56,12 @@ public class InteractionTests
         Character dad = Play.NewGame().TheCharacterManager.GetCharacter("dad");
         dad.SetHat();
         dad.DaysSinceWater = 3;
-        string single = Printed(() => Play.Click("Char_dad"));
+        string single = Play.Printed(() => Play.Click("Char_dad"));
         Assert.Null(dad.CurrentHat);
         Assert.DoesNotContain("~ sound: HatChange", single);
         Assert.Equal("Dad", Tip(1).Text);
         Assert.Equal("Thirsty\n", Tip(2).Text);
-        string twice = Printed(() => Play.Click("Char_dad", true));
+        string twice = Play.Printed(() => Play.Click("Char_dad", true));
         Assert.NotNull(dad.CurrentHat);
         Assert.Equal(dad.CurrentHat, Settings.Data.PlayerProfile.GetCurrentHat("dad"));
         Assert.Contains("~ sound: HatChange", twice);
@@ -128,10 +116,10 @@ public class InteractionTests
     public void ClickWithinTheSoundsLengthDoesNothing(string interactor, string sound)
     {
         Play.NewGame();
-        Assert.Contains(sound, Printed(() => Play.Click(interactor)));
-        Assert.DoesNotContain(sound, Printed(() => Play.Click(interactor)));
+        Assert.Contains(sound, Play.Printed(() => Play.Click(interactor)));
+        Assert.DoesNotContain(sound, Play.Printed(() => Play.Click(interactor)));
         Game.Frames(30);
-        Assert.Contains(sound, Printed(() => Play.Click(interactor)));
+        Assert.Contains(sound, Play.Printed(() => Play.Click(interactor)));
     }
 
     [Fact]
@@ -150,10 +138,10 @@ public class InteractionTests
     public void AlternativeTakesOverOnlyWhenTheInteractorDeclines()
     {
         Play.NewGame();
-        Assert.Contains("~ sound: Knocking", Printed(() => Play.Click("Hatch")));
+        Assert.Contains("~ sound: Knocking", Play.Printed(() => Play.Click("Hatch")));
         Game.Frames(30);
         Set(GameObject.Find("Hatch").GetComponent<SurvivalInteractor>(), "_active", true);
-        Assert.DoesNotContain("~ sound: Knocking", Printed(() => Play.Click("Hatch")));
+        Assert.DoesNotContain("~ sound: Knocking", Play.Printed(() => Play.Click("Hatch")));
     }
 
     [Fact]
@@ -212,7 +200,7 @@ public class InteractionTests
     public void FlyStopsBuzzing()
     {
         Play.NewGame();
-        Assert.Contains("~ sound stopped: FlyBuzz", Printed(() => Play.Click("Fly")));
+        Assert.Contains("~ sound stopped: FlyBuzz", Play.Printed(() => Play.Click("Fly")));
     }
 
     [Fact]

@@ -55,6 +55,17 @@ public static class Play
         }
     }
 
+    /// <summary>What the console printed while the action ran.</summary>
+    public static string Printed(Action action)
+    {
+        TextWriter console = Console.Out;
+        var printed = new StringWriter();
+        Console.SetOut(printed);
+        try { action(); }
+        finally { Console.SetOut(console); }
+        return printed.ToString();
+    }
+
     public static string Journal
     {
         get { return Game.Plain(SurvivalScene.Journal.Text); }

@@ -95,17 +95,6 @@ public class SaveAndConclusionTests
             events.ChanceToBreakExpeditionInventory, SceneTools.Get<int>(events, "_endCountdownChanceIncrease") });
     }
 
-    /// <summary>What the console printed while the action ran.</summary>
-    private static string Printed(Action action)
-    {
-        TextWriter console = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return printed.ToString();
-    }
-
     private static string Jingles(string printed)
     {
         return string.Join(",", printed.Split('\n').Where(l => l.StartsWith("~ sound: Jingle")).Select(l => l.Substring(9).Trim()));
@@ -124,7 +113,7 @@ public class SaveAndConclusionTests
     [Fact]
     public void AchievedGoalEndsTheGameWithTheConclusion()
     {
-        string printed = Printed(() =>
+        string printed = Play.Printed(() =>
         {
             Play.WithEvents("Win", "'_yesAndNoDecision':true,'_recordPriority':1,'_globalShortSuccess':['srv_short_radio']," + Quiet,
                 "'_successEffects':[{'_action':'ACHIEVE_GOAL','_value':1}]");
@@ -148,7 +137,7 @@ public class SaveAndConclusionTests
     [Fact]
     public void DeadParentsEndTheGame()
     {
-        string printed = Printed(() =>
+        string printed = Play.Printed(() =>
         {
             Play.WithEvents("Dead", "'_successEffects':[{'_action':'SET_DEAD','_target':'dad','_value':1},{'_action':'SET_DEAD','_target':'mom','_value':1}]");
             Play.NextDay();
@@ -179,7 +168,7 @@ public class SaveAndConclusionTests
         conclusion.CustomConclusionAudio = audio;
         if (stats != null)
             stats(conclusion);
-        return Printed(() =>
+        return Play.Printed(() =>
         {
             SceneManager.LoadScene("conclusion");
             Game.RunUntilIdle();
@@ -249,7 +238,7 @@ public class SaveAndConclusionTests
     public void LeavingTheConclusionStopsTheJingle()
     {
         Conclude(EGameType.SURVIVAL);
-        Assert.Contains("~ sound stopped: JingleArmy", Printed(Game.PressAnyKey));
+        Assert.Contains("~ sound stopped: JingleArmy", Play.Printed(Game.PressAnyKey));
     }
 
     [Fact]
