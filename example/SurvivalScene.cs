@@ -216,7 +216,9 @@ public static class SurvivalScene
         dfPanel panel = Control<dfPanel>("ExpeditionPanel", journal, false);
         Set(gui, "_eventExpeditionPanel", panel);
         Set(gui, "_expeditionPanel", panel);
-        Set(gui, "_eventExpeditionCharTextLabel", Control<dfLabel>("ExpeditionQuestion", panel.transform));
+        dfLabel question = Control<dfLabel>("ExpeditionQuestion", panel.transform);
+        question.Text = Settings.Data.LocalizationManager.GetValue("srv_ex_question");
+        Set(gui, "_eventExpeditionCharTextLabel", question);
         Set(gui, "_eventExpeditionCharCustomTextLabel", Control<dfLabel>("ExpeditionCustomQuestion", panel.transform, false));
         Set(gui, "_expeditionStatusLabel", Control<dfRichTextLabel>("ExpeditionStatus", panel.transform));
         dfPanel characters = Control<dfPanel>("CharacterPanel", panel.transform);

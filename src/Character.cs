@@ -2105,7 +2105,7 @@ public class Character : ISaveable {
 	}
 
 	public bool IsVeryHungry() {
-		bool veryHungry = (_hunger < _hungerLevel);
+		bool veryHungry = (!_dead && _hunger < _hungerLevel);
 		return veryHungry;
 	}
 

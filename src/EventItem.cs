@@ -52,29 +52,37 @@ public class EventItem : MonoBehaviour
         _selection.IsVisible = false;
     }
 
+    /// <summary>
+    /// Chooses the item, or takes the choice back; the ration panel shows the food and water
+    /// left. A medkit planned for a character is not there to choose.
+    /// </summary>
     private void OnClick()
     {
         if (string.IsNullOrEmpty(ItemName))
             return;
         EventManager eventManager = SurvivalControl.TheEventManager;
+        RationManager rations = SurvivalControl.TheRationManager;
         if (_selection.IsVisible)
         {
             eventManager.LastItemUsed = null;
             eventManager.LastItemUsedFood = false;
             eventManager.LastItemUsedWater = false;
             Reset();
-            return;
         }
-        bool food = ItemName == "food";
-        bool water = ItemName == "water";
-        int needed = eventManager.CurrentEvent.GetItemCount(ItemName);
-        RationManager rations = SurvivalControl.TheRationManager;
-        if (food ? rations.FoodWithConsumption < needed : water ? rations.WaterWithConsumption < needed : DecisionItem == null)
-            return;
-        eventManager.LastItemUsed = DecisionItem;
-        eventManager.LastItemUsedFood = food;
-        eventManager.LastItemUsedWater = water;
-        SurvivalControl.TheSurvivalGUI.ShowEventItemDecisionPanel(true, true, DecisionItem, food, water);
-        _selection.IsVisible = true;
+        else
+        {
+            bool food = ItemName == "food";
+            bool water = ItemName == "water";
+            int needed = eventManager.CurrentEvent.GetItemCount(ItemName);
+            bool medkitPlanned = ItemName == rations.MedkitItem && rations.MedkitTarget != null && SurvivalControl.Data.GetAvailableItemCount(ItemName) < 2;
+            if (food ? rations.FoodWithConsumption < needed : water ? rations.WaterWithConsumption < needed : DecisionItem == null || medkitPlanned)
+                return;
+            eventManager.LastItemUsed = DecisionItem;
+            eventManager.LastItemUsedFood = food;
+            eventManager.LastItemUsedWater = water;
+            SurvivalControl.TheSurvivalGUI.ShowEventItemDecisionPanel(true, true, DecisionItem, food, water);
+            _selection.IsVisible = true;
+        }
+        SurvivalControl.TheSurvivalGUI.ShowRationPanel(true, rations.FoodWithConsumption, rations.WaterWithConsumption);
     }
 }

@@ -23,13 +23,24 @@ public class ExpeditionCharacter : MonoBehaviour
         }
     }
 
+    private void Start()
+    {
+        SurvivalControl.OnDayStart += Reset;
+    }
+
+    private void OnDestroy()
+    {
+        if (_survivalControl)
+            _survivalControl.OnDayStart -= Reset;
+    }
+
     public Character DecisionChar
     {
         get { return SurvivalControl.TheCharacterManager.GetCharacter(_characterName); }
     }
 
     /// <summary>
-    /// Shows the character as not chosen.
+    /// Shows the character as not chosen, as nobody is on a new day.
     /// </summary>
     public void Reset()
     {
@@ -39,7 +50,7 @@ public class ExpeditionCharacter : MonoBehaviour
     private void OnClick()
     {
         EventManager eventManager = SurvivalControl.TheEventManager;
-        if (_selection.IsVisible)
+        if (eventManager.LastExpeditionChar == DecisionChar)
         {
             eventManager.LastExpeditionChar = null;
             Reset();

@@ -29,6 +29,18 @@ public class RationManager : ISaveable
     private readonly List<string> _plannedFood = new List<string>();
     private readonly List<string> _plannedWater = new List<string>();
 
+    private SurvivalControl _survivalControl;
+
+    private SurvivalControl SurvivalControl
+    {
+        get
+        {
+            if (!_survivalControl)
+                _survivalControl = GlobalTools.GetController<SurvivalControl>();
+            return _survivalControl;
+        }
+    }
+
     public float Food
     {
         get { return _food; }
@@ -40,16 +52,27 @@ public class RationManager : ISaveable
     }
 
     /// <summary>
-    /// The food left once the planned rations are eaten.
+    /// The food left once the food chosen for the event is taken and the planned rations are eaten.
     /// </summary>
     public float FoodWithConsumption
     {
-        get { return _food - _plannedFood.Count * _foodRation; }
+        get { return _food - _plannedFood.Count * _foodRation - ChosenForEvent("food", SurvivalControl.TheEventManager.LastItemUsedFood); }
     }
 
     public float WaterWithConsumption
     {
-        get { return _water - _plannedWater.Count * _waterRation; }
+        get { return _water - _plannedWater.Count * _waterRation - ChosenForEvent("water", SurvivalControl.TheEventManager.LastItemUsedWater); }
+    }
+
+    private int ChosenForEvent(string supply, bool chosen)
+    {
+        SurvivalEvent current = SurvivalControl.TheEventManager.CurrentEvent;
+        return chosen && current != null ? current.GetItemCount(supply) : 0;
+    }
+
+    public string MedkitItem
+    {
+        get { return _medkitItem; }
     }
 
     public Character MedkitTarget { get; set; }

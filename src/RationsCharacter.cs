@@ -62,14 +62,17 @@ public class RationsCharacter : MonoBehaviour
     }
 
     /// <summary>
-    /// Plans the medkit for this character (one character at most), or takes it back.
+    /// Plans the medkit for this character (one character at most), or takes it back. A medkit
+    /// chosen for the event is not there to give.
     /// </summary>
     public void ToggleMedkit()
     {
         RationManager rations = SurvivalControl.TheRationManager;
+        Item eventItem = SurvivalControl.TheEventManager.LastItemUsed;
+        int forEvent = eventItem != null && eventItem.SurvivalName == rations.MedkitItem ? 1 : 0;
         if (rations.MedkitTarget == DecisionChar)
             rations.MedkitTarget = null;
-        else if (Available() && SurvivalControl.Data.IsAvailable("medkit", false))
+        else if (Available() && SurvivalControl.Data.GetAvailableItemCount(rations.MedkitItem) > forEvent)
             rations.MedkitTarget = DecisionChar;
         _medkit.IsVisible = rations.MedkitTarget == DecisionChar;
         SurvivalControl.TheSurvivalGUI.RefreshRationCharacters();

@@ -125,6 +125,44 @@ public class DayLoopTests
     }
 
     [Fact]
+    public void OneMedkitServesTheEventOrACharacterNotBoth()
+    {
+        SurvivalControl control = Play.WithEvents("Medkit", Quiet, "'_items':['medkit'],'_removeUsedItem':true," + Quiet);
+        control.Data.RemoveAllItems();
+        control.Data.AddAvailableItem("medkit", 1, false);
+        Play.NextDay();
+        Play.Click("Item1_1");
+        Play.Click("GiveMedkit_mom");
+        Assert.Null(control.TheRationManager.MedkitTarget);
+        Play.Click("Item1_1");
+        Play.Click("GiveMedkit_mom");
+        Play.Click("Item1_1");
+        Assert.Null(control.TheEventManager.LastItemUsed);
+        Assert.Same(control.TheCharacterManager.GetCharacter("mom"), control.TheRationManager.MedkitTarget);
+    }
+
+    [Fact]
+    public void FoodChosenForTheEventIsNoRation()
+    {
+        SurvivalControl control = Play.WithEvents("Soup", Quiet, "'_items':['food']," + Quiet);
+        RationManager rations = control.TheRationManager;
+        rations.ResetRations(true, false);
+        rations.AddSupplies(1, 0);
+        Play.NextDay();
+        Play.Click("Item1_1");
+        Assert.Equal(0f, rations.FoodWithConsumption);
+        Play.Click("GiveFood_dad");
+        Assert.False(rations.IsFoodPlanned(control.TheCharacterManager.GetCharacter("dad")));
+        Play.Click("Item1_1");
+        foreach (string name in SurvivalScene.Family)
+            Play.Click("GiveFood_" + name);
+        Play.Click("Item1_1");
+        Assert.False(control.TheEventManager.LastItemUsedFood);
+        Play.NextDay();
+        Assert.Equal(0, control.TheCharacterManager.GetCharacter("son").DaysSinceFood);
+    }
+
+    [Fact]
     public void RationPanelShowsFullPartialAndExtraRations()
     {
         SurvivalControl control = Play.NewGame();
