@@ -555,7 +555,9 @@ public class EventManager : ISaveable
     {
         if (_endCountdownActive)
         {
-            _endCountdownVal -= _endCountdownTimeDrop;
+            // Cut no further than the last day, so that UpdateCountdown ends it in the assault.
+            if (!IsCountdownUp())
+                _endCountdownVal = Math.Max(_endCountdownVal - _endCountdownTimeDrop, 1);
             return true;
         }
         if ((UnityEngine.Random.Range(0, 100) < _endCountdownChance))

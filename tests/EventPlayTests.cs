@@ -398,6 +398,24 @@ public class EventPlayTests
     }
 
     [Fact]
+    public void CountdownCutPastItsEndByAFollowedExplorerEndsInOneAssault()
+    {
+        SurvivalControl control = Play.WithEvents("Followed", "'_successEffects':[{'_action':'START_COUNTDOWN'}]");
+        EventManager events = Own(control);
+        SceneTools.Set(events, "_endCountdownTimeMin", 3);
+        SceneTools.Set(events, "_endCountdownTimeMax", 4);
+        SceneTools.Set(control.TheCharacterManager, "_expeditionChanceMin", 100);
+        Get(control, "mom").GoOnExpedition(1, 1, true, false, true);
+        Play.Days(2);
+        Assert.False(Get(control, "mom").AwayOnExpedition);
+        Assert.Equal("InvasionAssault", events.CurrentEvent.Name);
+        Assert.False(events.IsEventScheduled("InvasionAssault"));
+        Play.NextDay();
+        Assert.True(events.GoalFailed);
+        Assert.Equal(0, events.EndCountdown);
+    }
+
+    [Fact]
     public void BarterOffersWhatTheFamilyLacksAndTheSameTradeAfterContinue()
     {
         SurvivalControl control = Play.WithEvents("Barter", "'_successEffects':[{'_action':'SCHEDULE_EVENT','_target':'Trader','_value':1}]");
