@@ -168,31 +168,31 @@ public class dfRichTextLabel : dfControl
 /// <summary>Maps screen coordinates (origin bottom left) to the GUI's (origin top left).</summary>
 public class dfGUIManager : MonoBehaviour
 {
-    public Vector2 ScreenSize = new Vector2(1920f, 1080f);
+    private readonly Vector2 _screenSize = new Vector2(1920f, 1080f);
 
     public Vector2 ScreenToGui(Vector2 position)
     {
-        return new Vector2(position.x, ScreenSize.y - position.y);
+        return new Vector2(position.x, _screenSize.y - position.y);
     }
 
     public Vector2 GetScreenSize()
     {
-        return ScreenSize;
+        return _screenSize;
     }
 }
 
 public class dfAtlas : ScriptableObject
 {
-    public Material Material { get; private set; }
+    private Material _material;
 
     public void UnloadAssets()
     {
-        Material = null;
+        _material = null;
     }
 
     public Material CreateMaterial()
     {
-        return Material ?? (Material = new Material(null) { name = name });
+        return _material ?? (_material = new Material(null) { name = name });
     }
 }
 

@@ -10,7 +10,7 @@ namespace UnityEngine
     /// <summary>The player loop: the example (or a test) calls Frame for each frame it runs.</summary>
     public static class Engine
     {
-        public static float FrameTime = 1f / 30f;
+        private const float FrameTime = 1f / 30f;
 
         public static void Frame()
         {

@@ -59,7 +59,7 @@ namespace UnityEngine
         /// <summary>An orthographic view: the ray starts at the screen point.</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
-            return new Ray(position, Vector3.forward);
+            return new Ray(position);
         }
     }
 
@@ -69,15 +69,12 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        private readonly System.Collections.Generic.Dictionary<string, float> _floats = new System.Collections.Generic.Dictionary<string, float>();
-
         public Material(Shader shader)
         {
         }
 
         public void SetFloat(string propertyName, float value)
         {
-            _floats[propertyName] = value;
         }
     }
 

@@ -181,7 +181,7 @@ namespace UnityEngine
             get { return this; }
         }
 
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
             get { return _activeSelf && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
@@ -197,12 +197,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component
         {
-            return (T)AddComponent(typeof(T));
-        }
-
-        public Component AddComponent(Type type)
-        {
-            var component = (Component)Activator.CreateInstance(type, true);
+            var component = (T)Activator.CreateInstance(typeof(T), true);
             component.gameObject = this;
             components.Add(component);
             if (component is MonoBehaviour mb && activeInHierarchy)
@@ -269,7 +264,7 @@ namespace UnityEngine
             foreach (Component c in components.ToArray())
                 if (!(c is Transform))
                     c.DestroyComponent();
-            transform.parent = null;
+            transform.SetParent(null);
             roots.Remove(this);
             transform.destroyed = true;
             destroyed = true;
@@ -284,7 +279,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return _parent; }
-            set { SetParent(value); }
         }
 
         public void SetParent(Transform newParent)
