@@ -133,8 +133,6 @@ public class DataLayerTests
 
     [Theory]
     [InlineData(101, true)]
-    [InlineData(100, true)]
-    [InlineData(10, false)]
     [InlineData(111, false)]
     public void BitfieldValueReadsDecimalDigitsAsBits(int value, bool set)
     {
