@@ -101,6 +101,7 @@ public class InteractionTests
         Play.NewGame();
         for (int i = 0; i < 3; i++)
             Assert.True(Flickers());
+        Assert.True(Shown("lights"));
         Assert.False(Flickers());
 
         for (int i = 0; i < 3; i++)
@@ -163,14 +164,6 @@ public class InteractionTests
         Assert.Contains("~ sound: RadioNews2", news2);
         Assert.Contains("Achievement unlocked: ACH_PAN_KROWA", news2);
         Assert.True(profile.TestRecordBitfieldValue("Pankrowa", 11));
-    }
-
-    [Fact]
-    public void LightsFlickerBackToWhereTheyWere()
-    {
-        Play.NewGame();
-        Assert.True(Flickers());
-        Assert.True(Shown("lights"));
     }
 
     [Fact]
