@@ -17,6 +17,11 @@ public static class Play
         string folder = Path.Combine(Path.GetTempPath(), "shelter-tests-" + Environment.ProcessId);
         Directory.CreateDirectory(folder);
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+        {
+            try { Directory.Delete(folder, true); }
+            catch (Exception) { }
+        };
     }
 
     public static SurvivalControl NewGame(int seed = 7, string customEvents = null)
