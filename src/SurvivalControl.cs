@@ -206,6 +206,8 @@ public class SurvivalControl : MonoBehaviour
         foreach (Character character in _characterManager.GetCharacters(true))
             character.Show();
         _survivalGUI.SetStatusText();
+        _survivalGUI.ProcessStatusTextPages();
+        ShowStatusPage(0);
         ShowDayPage();
     }
 
@@ -223,7 +225,6 @@ public class SurvivalControl : MonoBehaviour
             _eventManager.SaveGame(bf, file);
             _survivalGUI.SaveGame(bf, file);
         }
-        Settings.Data.PlayerProfile.Save();
     }
 
     /// <summary>
@@ -463,7 +464,6 @@ public class SurvivalControl : MonoBehaviour
 
         _survivalGUI.ShowEnd();
         File.Delete(SavePath);
-        Settings.Data.PlayerProfile.Save();
         StartCoroutine(GoToConclusion());
     }
 

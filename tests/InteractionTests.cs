@@ -64,6 +64,7 @@ public class InteractionTests
         string twice = Play.Printed(() => Play.Click("Char_dad", true));
         Assert.NotNull(dad.CurrentHat);
         Assert.Equal(dad.CurrentHat, Settings.Data.PlayerProfile.GetCurrentHat("dad"));
+        Assert.Equal(dad.CurrentHat, Settings.PlayerProfile.Load().GetCurrentHat("dad"));
         Assert.Contains("~ sound: HatChange", twice);
         Assert.False(Tip(2).IsVisible);
     }

@@ -83,6 +83,31 @@ public class SaveAndConclusionTests
         Assert.True(control.Data.IsAvailable("map", false));
     }
 
+    /// <summary>Each page of the journal with the status doodles shown on it.</summary>
+    private static string Pages(SurvivalControl control)
+    {
+        var pages = new List<string>();
+        for (int page = 0; page < control.TheSurvivalGUI.StatusPages; page++)
+        {
+            pages.Add(page + ":" + string.Join(" ", GameObject.Find("StatusPanel").GetComponent<dfControl>().Controls.Where(c => c.name.StartsWith("doodle_") && c.IsVisible).Select(c => c.name)));
+            Play.Click("PageNext");
+        }
+        return string.Join(",", pages);
+    }
+
+    [Fact]
+    public void ContinuedDayKeepsItsPagesAndDoodles()
+    {
+        string messages = string.Join(",", Enumerable.Repeat("{'_action':'MESSAGE','_description':'srv_test_message'}", 40));
+        SurvivalControl control = Play.WithEvents("Long", "'_successEffects':[" + messages + "]");
+        SceneTools.Set(control, "_statusDoodleChance", 100);
+        Play.NextDay();
+        string pages = Pages(control);
+        Assert.Equal(2, control.TheSurvivalGUI.StatusPages);
+        Assert.Contains("doodle_", pages);
+        Assert.Equal(pages, Pages(Play.Continue()));
+    }
+
     [Fact]
     public void ContinueKeepsTheDifficultysChances()
     {

@@ -9,7 +9,7 @@ namespace Settings
     /// <summary>
     /// What the player has achieved across games: achievements, records (each keeps its highest
     /// value), record bitfields, and the hats each character wears. It is kept in profile.dat in
-    /// the application's data folder.
+    /// the application's data folder, saved whenever it changes.
     /// </summary>
     public class PlayerProfile
     {
@@ -58,7 +58,10 @@ namespace Settings
         public void UnlockAchievement(string id)
         {
             if (!string.IsNullOrEmpty(id) && _achievements.Add(id))
+            {
                 Debug.Log("Achievement unlocked: " + id);
+                Save();
+            }
         }
 
         /// <summary>
@@ -68,7 +71,10 @@ namespace Settings
         {
             int record;
             if (!_records.TryGetValue(name, out record) || value > record)
+            {
                 _records[name] = value;
+                Save();
+            }
         }
 
         /// <summary>
@@ -94,6 +100,7 @@ namespace Settings
         public void AddRecordBitfield(string name, int bit)
         {
             _records[name] = GetRecord<int>(name, false) | (1 << bit);
+            Save();
         }
 
         /// <summary>
@@ -157,6 +164,7 @@ namespace Settings
                 _currentHats.Remove(character);
             else
                 _currentHats[character] = hat;
+            Save();
         }
     }
 }
