@@ -18,6 +18,8 @@ public static class Game
 
     private static bool _conclusionShown;
 
+    private static bool? _lightsOn;
+
     public static bool MainMenuAsked { get; private set; }
 
     /// <summary>The journal page as the console last printed it.</summary>
@@ -31,6 +33,7 @@ public static class Game
         MainMenuAsked = false;
         PrintedJournal = null;
         _conclusionShown = false;
+        _lightsOn = null;
         SceneManager.Register("survival", SurvivalScene.Build);
         SceneManager.Register("conclusion", ConclusionScene.Build);
         SceneManager.Register("main_menu", () =>
@@ -58,7 +61,7 @@ public static class Game
         for (int frame = 0; frame < MaxIdleFrames && idle < 2; frame++)
         {
             Engine.Frame();
-            PrintJournalIfChanged();
+            PrintChanges();
             if (Engine.Busy)
             {
                 idle = 0;
@@ -81,7 +84,7 @@ public static class Game
         for (int i = 0; i < count; i++)
         {
             Engine.Frame();
-            PrintJournalIfChanged();
+            PrintChanges();
         }
     }
 
@@ -89,12 +92,11 @@ public static class Game
     /// and clicks it. Gives the reason when it cannot be clicked.</summary>
     public static string Click(string name, bool twice = false)
     {
+        string refusal = Refusal(name);
+        if (refusal != null)
+            return refusal;
         GameObject target = GameObject.Find(name);
-        if (target == null)
-            return "There is no '" + name + "' to click here.";
         dfControl control = target.GetComponent<dfControl>();
-        if (control != null && !control.IsVisible)
-            return "'" + name + "' is not shown.";
         Input.mousePosition = control != null ? control.Position : Vector3.forward;
         target.SendMessage("OnMouseEnter");
         target.SendMessage("OnMouseDown");
@@ -114,6 +116,36 @@ public static class Game
         Engine.Frame();
         Input.anyKey = false;
         RunUntilIdle();
+    }
+
+    /// <summary>Why the object cannot be clicked now, or null when it can: an interactor takes a
+    /// click while it, or one it passes the click on to, is available.</summary>
+    private static string Refusal(string name)
+    {
+        GameObject target = GameObject.Find(name);
+        if (target == null)
+            return "There is no '" + name + "' to click here.";
+        dfControl control = target.GetComponent<dfControl>();
+        if (control != null && !control.IsVisible)
+            return "'" + name + "' is not shown.";
+        SurvivalInteractor interactor = target.GetComponent<SurvivalInteractor>();
+        dfControl item = null;
+        if (interactor != null && !interactor.IsAvailable(ref item)
+            && !(SceneTools.Get<SurvivalInteractor[]>(interactor, "_alternativeInteractors") ?? new SurvivalInteractor[0]).Any(other => other.IsAvailable(ref item)))
+            return "'" + name + "' is not there now.";
+        return null;
+    }
+
+    /// <summary>What changed in the frame: the journal's page, and the lights going off or on.</summary>
+    private static void PrintChanges()
+    {
+        PrintJournalIfChanged();
+        if (!SurvivalScene.Lights)
+            return;
+        bool on = SurvivalScene.Lights.IsVisible;
+        if (_lightsOn.HasValue && _lightsOn != on)
+            Console.WriteLine("~ lights: " + (on ? "on" : "off"));
+        _lightsOn = on;
     }
 
     private static void PrintJournalIfChanged()
@@ -153,8 +185,7 @@ public static class Game
         if (!SurvivalScene.Control)
             return "(nothing to show)";
         sb.AppendLine("--- " + Text("Title") + " ---");
-        sb.AppendLine(Plain(SurvivalScene.Journal.Text));
-        sb.AppendLine();
+        AppendJournalPage(sb);
         sb.AppendLine("Event: " + Plain(Text("EventText")));
         AppendShown(sb, "YesNoPanel", "ButtonYes", "ButtonNo");
         for (int count = 1; count <= 4; count++)
@@ -185,11 +216,30 @@ public static class Game
                 sb.AppendLine("  " + name + ": GiveFood_" + name + (Shown("FoodMark_" + name) ? "*" : string.Empty) + " GiveWater_" + name + (Shown("WaterMark_" + name) ? "*" : string.Empty) + " GiveMedkit_" + name + (Shown("MedkitMark_" + name) ? "*" : string.Empty));
         }
         AppendShelter(sb);
+        Transform layer = GameObject.Find("InteractionLayer")?.transform;
+        if (layer != null)
+            sb.AppendLine("Interactors: " + string.Join(" ", Enumerable.Range(0, layer.childCount).Select(i => layer.GetChild(i).name).Where(name => Refusal(name) == null)));
         foreach (string tooltip in new[] { "Tooltip1", "Tooltip2" })
             if (Shown(tooltip))
                 sb.AppendLine("Tooltip: " + Plain(Text(tooltip)).Replace("\n", " / "));
         sb.Append(Shown("NextDayButton") ? "NextDayButton is shown." : "Answer the event first.");
         return sb.ToString();
+    }
+
+    /// <summary>The journal's page that is open, as the label shows it (a page is as many lines
+    /// as fit its height), with the page's number and the doodles shown.</summary>
+    private static void AppendJournalPage(StringBuilder sb)
+    {
+        dfRichTextLabel journal = SurvivalScene.Journal;
+        int lines = Mathf.FloorToInt(journal.Height / journal.FontSize);
+        int page = Mathf.RoundToInt(journal.ScrollPosition.y / journal.Height);
+        sb.AppendLine(string.Format("(page {0} of {1})", page + 1, SurvivalScene.Control.TheSurvivalGUI.StatusPages));
+        sb.AppendLine(string.Join("\n", Plain(journal.Text).Split('\n').Skip(page * lines).Take(lines)).TrimEnd());
+        string[] doodles = GameObject.Find("StatusPanel").GetComponent<dfControl>().Controls.Concat(GameObject.Find("EventPanel").GetComponent<dfControl>().Controls)
+            .Where(control => control.name.StartsWith("doodle_") && control.IsVisible).Select(control => control.name).ToArray();
+        if (doodles.Length > 0)
+            sb.AppendLine("Doodles: " + string.Join(" ", doodles));
+        sb.AppendLine();
     }
 
     /// <summary>The shelter as drawn: the objects shown, each character's parts and hat sprite,

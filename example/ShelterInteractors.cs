@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using static SceneTools;
 
@@ -31,7 +34,8 @@ public static class ShelterInteractors
         {
             SurvivalInteraction report = Interaction(ESurvivalInteractionType.REPORT_CHARACTER, name);
             SurvivalInteraction hat = With(Interaction(ESurvivalInteractionType.CHANGE_HAT, name, "HatChange"), "_primaryInteraction", false);
-            interactors.Add(Interactor(layer, "Char_" + name, Bound(scene, name), new[] { report, hat }, "_characterInteration", true, "_customText", "srv_int_" + name));
+            interactors.Add(Interactor(layer, "Char_" + name, Bound(scene, name), new[] { report, hat }, "_characterInteration", true, "_customText", "srv_int_" + name,
+                "_bindedItemsChildrenTest", true, "_bindedItemsChilder", LivingParts(scene, name)));
         }
         return interactors.ToArray();
     }
@@ -39,6 +43,18 @@ public static class ShelterInteractors
     private static dfControl[] Bound(Transform scene, string name)
     {
         return new[] { scene.Find(name).GetComponent<dfControl>() };
+    }
+
+    /// <summary>The parts that show the character alive in the shelter: not its dead body, nor
+    /// the hat it keeps on it.</summary>
+    private static Array LivingParts(Transform scene, string name)
+    {
+        Type type = typeof(SurvivalInteractor).GetNestedType("BindedItems", BindingFlags.NonPublic);
+        object parts = Activator.CreateInstance(type);
+        Set(parts, "_bindedItems", Bound(scene, name)[0].Controls.Where(part => part.name != name + "_dead" && part.name != name + "_hat").ToList());
+        Array children = Array.CreateInstance(type, 1);
+        children.SetValue(parts, 0);
+        return children;
     }
 
     private static SurvivalInteraction Interaction(ESurvivalInteractionType type, params string[] parameters)

@@ -25,6 +25,9 @@ public static class SurvivalScene
 
     public static SurvivalControl Control { get; private set; }
 
+    /// <summary>The lights' sprite: the console tells when they go off or on.</summary>
+    public static dfSprite Lights { get; private set; }
+
     public static void Build()
     {
         GameObject gui = Create("GUI");
@@ -50,7 +53,8 @@ public static class SurvivalScene
         Set(survivalGUI, "_endGui", Control<dfPanel>("EndPanel", journal.transform, false));
 
         Set(survivalGUI, "_sceneControl", scene);
-        Set(survivalGUI, "_lights", scene.transform.Find("lights").GetComponent<dfSprite>());
+        Lights = scene.transform.Find("lights").GetComponent<dfSprite>();
+        Set(survivalGUI, "_lights", Lights);
         Set(survivalGUI, "_fly", scene.transform.Find("fly").GetComponent<dfSprite>());
         Set(survivalGUI, "_dust", scene.transform.Find("dust").gameObject);
         Set(survivalGUI, "_fanCycle", scene.transform.Find("fan/fan_cycle").GetComponent<dfTweenPlayableBase>());
@@ -167,8 +171,8 @@ public static class SurvivalScene
     private static void BuildJournal(Transform journal, SurvivalGUI gui)
     {
         Set(gui, "_textTitleLabel", Control<dfLabel>("Title", journal));
-        dfControl statusPanel = Control<dfPanel>("StatusPanel", journal, true, 800f, 600f);
-        dfRichTextLabel status = Control<dfRichTextLabel>("StatusLabel", statusPanel.transform, true, 800f, 600f);
+        dfControl statusPanel = Control<dfPanel>("StatusPanel", journal, true, 800f, 160f);
+        dfRichTextLabel status = Control<dfRichTextLabel>("StatusLabel", statusPanel.transform, true, 800f, 160f);
         Journal = status;
         var shortDoodles = new[] { "doodle_smiley", "doodle_star" };
         var longDoodles = new[] { "doodle_bunker" };

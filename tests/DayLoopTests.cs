@@ -175,6 +175,21 @@ public class DayLoopTests
     }
 
     [Fact]
+    public void LongDayFlipsItsPagesWithPageNextAndPagePrev()
+    {
+        Play.LongDay();
+        Play.NextDay();
+        string first = Game.Show();
+        Assert.Contains("(page 1 of 2)", first);
+        Play.Click("PageNext");
+        string second = Game.Show();
+        Assert.Contains("(page 2 of 2)", second);
+        Assert.NotEqual(first.Replace("page 1", "page 2"), second);
+        Play.Click("PagePrev");
+        Assert.Equal(first, Game.Show());
+    }
+
+    [Fact]
     public void JournalInsertsEntriesBetweenTheGivenTypes()
     {
         SurvivalGUI gui = Play.NewGame().TheSurvivalGUI;

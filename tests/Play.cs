@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -84,6 +85,13 @@ public static class Play
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, json.Replace('\'', '"'));
         return Resources.Load<T>("Tests/" + name);
+    }
+
+    /// <summary>A new game whose first day ends with ten messages: the next day's journal has
+    /// two pages.</summary>
+    public static SurvivalControl LongDay()
+    {
+        return WithEvents("Long", "'_successEffects':[" + string.Join(",", Enumerable.Repeat("{'_action':'MESSAGE','_description':'srv_test_message'}", 10)) + "]");
     }
 
     /// <summary>A new challenge game whose custom events, one a day from day 1, are the given

@@ -98,8 +98,7 @@ public class SaveAndConclusionTests
     [Fact]
     public void ContinuedDayKeepsItsPagesAndDoodles()
     {
-        string messages = string.Join(",", Enumerable.Repeat("{'_action':'MESSAGE','_description':'srv_test_message'}", 40));
-        SurvivalControl control = Play.WithEvents("Long", "'_successEffects':[" + messages + "]");
+        SurvivalControl control = Play.LongDay();
         SceneTools.Set(control, "_statusDoodleChance", 100);
         Play.NextDay();
         string pages = Pages(control);
