@@ -101,7 +101,7 @@ public class EventInitializer
 
 
 			bool shortage = false;
-			for ( int i = 0; i < connects; i++ )
+			for ( int i = 0; i < connects && items.Count > 0; i++ )
 			{
 				int index = UnityEngine.Random.Range( 0, items.Count );
 				int saved_index = index;
@@ -134,8 +134,10 @@ public class EventInitializer
 				if ( index >= 0 )
 					items.RemoveAt( index );
 
-				// Each pairing removes up to two items, so the candidates must outnumber what
-				// connects consumes or items runs out here.
+				// Each pairing removes up to two items; when the candidates run out, the trade
+				// stops with fewer pairings.
+				if ( items.Count == 0 )
+					break;
 				int connected_index = UnityEngine.Random.Range( 0, items.Count );
 				var connected = items[connected_index];
 				items.RemoveAt( connected_index );

@@ -442,6 +442,14 @@ public class EventPlayTests
     }
 
     [Fact]
+    public void BarterWithTooFewCandidatesStopsWithFewerPairings()
+    {
+        EventManager events = Play.WithEvents("Few", "'_eventInitializers':[{'_initializerType':'TRADE_BARTER','_parameters':['2','srv_ev_trader_pair','book','map']}]").TheEventManager;
+        Assert.Equal(new[] { "book", "map" }, new[] { "Offered0", "Required0" }.Select(f => events.GetFlag<string>("Few0Barter" + f)).OrderBy(n => n));
+        Assert.Null(events.GetFlag<string>("Few0BarterOffered1"));
+    }
+
+    [Fact]
     public void EmptyShelterIsLootedUnlessAPadlockGuardsItOnce()
     {
         SurvivalControl control = Play.WithEvents("Away", Quiet, Quiet, Quiet, Quiet);
