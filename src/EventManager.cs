@@ -257,7 +257,7 @@ public class EventManager : ISaveable
         }
         else
         {
-            _currentEvent = FindEvent(eventName);
+            _currentEvent = FindEvent(eventName, true);
         }
         _daysWithoutExpeditions = (int)bf.Deserialize(file);
         _daysWithoutDecisions = (int)bf.Deserialize(file);
@@ -363,9 +363,10 @@ public class EventManager : ISaveable
         {
             string eName = bf.Deserialize(file) as string;
             int delayCount = (int)bf.Deserialize(file);
-            for (int pEvCount = 0; pEvCount < _pastEvents.Count; pEvCount++)
+            int pEvCount = 0;
+            for (; pEvCount < _pastEvents.Count; pEvCount++)
             {
-                if (_pastEvents[pEvCount].Event.Name == eName)
+                if (_pastEvents[pEvCount].Event != null && _pastEvents[pEvCount].Event.Name == eName)
                 {
                     SurvivalEvent pEvent = _pastEvents[pEvCount].Event;
                     _delayedEffectEvents.Add(pEvent);
@@ -380,6 +381,10 @@ public class EventManager : ISaveable
                     break;
                 }
             }        
+            // An event that was never recorded (a day-start or day-end event) still has its
+            // delays read, so what follows in the save is read in step.
+            for (int i = 0; pEvCount == _pastEvents.Count && i < delayCount; i++)
+                bf.Deserialize(file);
         }
 		// _prevExpeditionChar
 		string prevExpChar = bf.Deserialize(file) as string;
@@ -969,7 +974,7 @@ public class EventManager : ISaveable
             se = events.Find(x => x.Name == name);
             if (se != null)
             {
-                if (se.RemoveAfterUse)
+                if (remove && se.RemoveAfterUse)
                 {
                     events.Remove(se);
                 }
@@ -1168,7 +1173,7 @@ public class EventManager : ISaveable
             int day = -1;
             for (int j = _pastEvents.Count - 1; j >= 0; j--)
             {
-                if (_pastEvents[j].Event.Name == ev.Name)
+                if (_pastEvents[j].Event != null && _pastEvents[j].Event.Name == ev.Name)
                 {
                     day = _pastEvents[j].Day;
                     break;
@@ -1600,7 +1605,7 @@ public class EventManager : ISaveable
             else if (GoalFailed)
             {
                 parameters.Add("nogoal");
-                if (EndCountdownActive && EndCountdown == 0)
+                if (EndCountdownActive && EndCountdown <= 0)
                 {
                     parameters.Add("countdown");
                 }

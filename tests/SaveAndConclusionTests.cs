@@ -83,6 +83,33 @@ public class SaveAndConclusionTests
         Assert.True(control.Data.IsAvailable("map", false));
     }
 
+    [Fact]
+    public void ContinueReadsPastTheDelaysOfAnEventThatWasNeverRecorded()
+    {
+        // A day-end event is not recorded among the past events.
+        SurvivalControl control = Play.WithEvents("Unrecorded", "'_name':'OnDayEnd','_delayedEffects':[{'_action':'ADD_FOOD','_value':2,'_delayMin':3,'_delayMax':4}]", Quiet, Quiet);
+        Play.NextDay();
+        Func<string, string> kept = state => string.Join("\n", state.Split('\n').Where(line => !line.StartsWith("delayed")));
+        string saved = kept(State(control));
+        Assert.Equal(saved, kept(State(Play.Continue())));
+    }
+
+    [Fact]
+    public void ContinuedGameRunsTheDelayedEffectsPastAnEventNoLongerFound()
+    {
+        // The one-shot event run twice by EXECUTE_EVENT finds its asset for one record only.
+        string again = "{'_action':'EXECUTE_EVENT','_target':'Twice2'}";
+        Play.WithEvents("Twice", "'_successEffects':[" + again + "],'_delayedEffects':[{'_action':'ADD_FOOD','_value':2,'_delayMin':3,'_delayMax':3,'_description':'srv_test_delayed'}]",
+            "'_successEffects':[" + again + "]", Quiet, Quiet, Quiet);
+        Play.NextDay();
+        Play.NextDay();
+        SurvivalControl control = Play.Continue();
+        float food = control.TheRationManager.Food;
+        Play.NextDay();
+        Assert.Contains("srv_test_delayed", Play.Journal);
+        Assert.Equal(food + 2, control.TheRationManager.Food);
+    }
+
     /// <summary>Each page of the journal with the status doodles shown on it.</summary>
     private static string Pages(SurvivalControl control)
     {
