@@ -261,7 +261,8 @@ public class SurvivalInteraction
 
 	/// <summary>
 	/// Draws again until the localized text differs from the last result, so one line is not shown
-	/// twice in a row. A null collection gives an empty string, which Run treats as no result.
+	/// twice in a row while the collection has another. A null collection gives an empty string,
+	/// which Run treats as no result.
 	/// </summary>
 	private static string GetRandomText(SurvivalInteraction interaction)
 	{
@@ -269,7 +270,7 @@ public class SurvivalInteraction
 		{
 			TextEntry randomText = interaction.TextData.GetRandomText();
 			string value = Settings.Data.LocalizationManager.GetValue(randomText.Text);
-            if (value == interaction.LastResult)
+            if (value == interaction.LastResult && interaction.TextData.HasOtherText(value))
                 return GetRandomText(interaction);
             return value;
 		}
@@ -297,7 +298,7 @@ public class SurvivalInteraction
 			Character character = SurvivalControl.TheCharacterManager.GetCharacter(parameters[0], false);
 			// Parameters are a character name and an optional sound. The sound plays only when
 			// ChangeHat reports true.
-			if (character.ChangeHat(null) && parameters.Length == 2)
+			if (character != null && character.ChangeHat(null) && parameters.Length == 2)
 			{
 				GlobalTools.PlaySound(parameters[1], false, 0f, float.MaxValue, float.MaxValue, null);
 			}

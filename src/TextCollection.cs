@@ -53,6 +53,14 @@ public class TextCollection : ScriptableObject
     }
 
     /// <summary>
+    /// Whether some entry localizes to another text than the given one.
+    /// </summary>
+    public bool HasOtherText(string localized)
+    {
+        return _entries.Exists(entry => Settings.Data.LocalizationManager.GetValue(entry.Text) != localized);
+    }
+
+    /// <summary>
     /// Any entry of the collection; null when it is empty.
     /// </summary>
     public TextEntry GetRandomText()

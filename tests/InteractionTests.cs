@@ -210,6 +210,12 @@ public class InteractionTests
         for (int i = 1; i < seen.Count; i++)
             Assert.NotEqual(seen[i - 1], seen[i]);
         Assert.DoesNotContain(seen, text => text.StartsWith("srv_"));
+        // A collection of one text shows it again.
+        SurvivalInteraction window = Get<SurvivalInteraction[]>(GameObject.Find("Window").GetComponent<SurvivalInteractor>(), "_interactions")[0];
+        Set(window, "_textData", Play.Asset<TextCollection>("OneThought", "{'_entries':[{'_text':'srv_test_thought'}]}"));
+        Play.Click("Window");
+        Play.Click("Window");
+        Assert.Equal("srv_test_thought", Tip(2).Text);
     }
 
     [Fact]
