@@ -1177,9 +1177,7 @@ public class EventEffect
 		{
 			character.DaysSinceWater = 0;
 		}
-		// For a single target, thirst is reset but the result is false, so the completion flag is
-		// not set.
-		return false;
+		return character != null;
 	}
 
 	private bool SetHurt()

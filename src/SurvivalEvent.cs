@@ -457,10 +457,11 @@ public class SurvivalEvent: ScriptableObject {
     {
 
         var gui = SurvivalControl.TheSurvivalGUI;
-        // The description is printed while no effect text has been written yet. A run of effects
-        // without text before the first one with text each prints it again.
+        // The description is printed once, before the first effect, while no effect text has
+        // been written yet.
         if (useDescriptionIfEffects && texts == 0)
         {
+            useDescriptionIfEffects = false;
             // pre-print a description
             string description = GetRandomDescription(false);
 
@@ -814,7 +815,7 @@ public class SurvivalEvent: ScriptableObject {
 
     public bool HasExpired(int day) {
         if(_canExpire)
-            return day > _canOccurFromDay && day > _canOccurToDay || (!IsRecurring() && _nextOcurrenceDay < day);
+            return day > _canOccurFromDay && day > _canOccurToDay || (!IsRecurring() && _nextOcurrenceDay != 0 && _nextOcurrenceDay < day);
         return false;
     }
 

@@ -723,7 +723,7 @@ public class SurvivalGUI : ISaveable
                     }
 
                     var key = text.Substring(start, end - start);
-                    sbReplacedText.Replace(key, Settings.Data.LocalizationManager.GetValue(key));
+                    sbReplacedText.Replace(key, Settings.Data.LocalizationManager.GetValue(key), start + sbReplacedText.Length - text.Length, key.Length);
                     start = end;
                 }
             }
@@ -865,7 +865,7 @@ public class SurvivalGUI : ISaveable
     {
         if (sb != null && sb.Length > 0)
         {
-            var index = sb.Length - 1 - "<br>".Length * count;
+            var index = sb.Length - "<br>".Length * count;
             if (index > 0)
             {
                 sb.Replace("<br>", string.Empty, index, "<br>".Length * count);
@@ -1200,7 +1200,7 @@ public class SurvivalGUI : ISaveable
                             i + 1 >= _nextFreeTextEntry ? EJournalTextEntryType.NONE : _textEntries[i + 1].EntryType);
         }
         var lastIndex = _nextFreeTextEntry - 1;
-        if (lastIndex > 0)
+        if (lastIndex >= 0)
         {
             _textEntries[lastIndex].PostSpacingBreaks = 0;
         }
