@@ -681,8 +681,8 @@ public class Character : ISaveable {
 		_energyLevel = (int)bf.Deserialize(file);
 		_sickLevel = (int)bf.Deserialize(file);
 		_sanityLevel = (int)bf.Deserialize(file);
-		int c = (int)bf.Deserialize(file);
-		for (int pp = 0; pp < c;pp++)
+		int inventoryCount = (int)bf.Deserialize(file);
+		for (int pp = 0; pp < inventoryCount;pp++)
 			_inventory.Add(bf.Deserialize(file) as string);
 		_awayOnExpedition = (bool)bf.Deserialize(file);
 		_forcedExpedition = (bool)bf.Deserialize(file);
@@ -709,9 +709,9 @@ public class Character : ISaveable {
 		_tirednessChanged = (bool)bf.Deserialize(file);
 		_deathChanged = (bool)bf.Deserialize(file);
 
-		string t = bf.Deserialize(file) as string;
-		if (!string.IsNullOrEmpty(t))
-			_tag = t;
+		string savedTag = bf.Deserialize(file) as string;
+		if (!string.IsNullOrEmpty(savedTag))
+			_tag = savedTag;
 
 		Initialize(false,true,false);
 	}
@@ -1038,8 +1038,8 @@ public class Character : ISaveable {
   }
   
   private bool CanGetTired() {
-		bool atired = (_energy < _energyLevel);
-		return atired;
+		bool tiredState = (_energy < _energyLevel);
+		return tiredState;
   }
   
   private bool CanGetSick() {
