@@ -2155,7 +2155,7 @@ public class Character : ISaveable {
 	{
 		// increases or decreases amount of energy
 		this._energy += delta;
-		this._energy = Mathf.Clamp(this._energy, 0, PARAM_MAX_VALUE);
+		this._energy = Mathf.Clamp(this._energy, PARAM_MIN_VALUE, PARAM_MAX_VALUE);
 	}
 	
 	///
@@ -2163,7 +2163,7 @@ public class Character : ISaveable {
 	///
 	public void ChangeEnergy(bool max)
 	{
-		_energy = max ? PARAM_MAX_VALUE : 0;
+		_energy = max ? PARAM_MAX_VALUE : PARAM_MIN_VALUE;
 	}
 	
 	///
@@ -2173,7 +2173,7 @@ public class Character : ISaveable {
 	{
 		// increases or decreases amount of health
 		this._health += delta;
-		this._health = Mathf.Clamp(this._health, 0, PARAM_MAX_VALUE);
+		this._health = Mathf.Clamp(this._health, PARAM_MIN_VALUE, PARAM_MAX_VALUE);
 	}
 	
 	///
@@ -2181,7 +2181,7 @@ public class Character : ISaveable {
 	///
 	public void ChangeHealth(bool max)
 	{
-		_health = max ? PARAM_MAX_VALUE : 0;
+		_health = max ? PARAM_MAX_VALUE : PARAM_MIN_VALUE;
 	}
 		
 	///
@@ -2191,7 +2191,7 @@ public class Character : ISaveable {
 	{
 		// increases or decreases amount of hunger
 		this._hunger += delta;
-		this._hunger = Mathf.Clamp(this._hunger, 0, PARAM_MAX_VALUE);
+		this._hunger = Mathf.Clamp(this._hunger, PARAM_MIN_VALUE, PARAM_MAX_VALUE);
 	}
 
 	///
@@ -2199,7 +2199,7 @@ public class Character : ISaveable {
 	///
 	public void ChangeHunger(bool max)
 	{
-		_hunger = max ? PARAM_MAX_VALUE : 0;
+		_hunger = max ? PARAM_MAX_VALUE : PARAM_MIN_VALUE;
 	}
 
 	///
@@ -2209,7 +2209,7 @@ public class Character : ISaveable {
 	{
 		// increases or decreases amount of sanity
 		this._sanity += delta;
-		this._sanity = Mathf.Clamp(this._sanity, 0, PARAM_MAX_VALUE);
+		this._sanity = Mathf.Clamp(this._sanity, PARAM_MIN_VALUE, PARAM_MAX_VALUE);
 	}
 	
 	///
@@ -2217,7 +2217,7 @@ public class Character : ISaveable {
 	///
 	public void ChangeSanity(bool max)
 	{
-		_sanity = max ? PARAM_MAX_VALUE : 0;
+		_sanity = max ? PARAM_MAX_VALUE : PARAM_MIN_VALUE;
 	}
 
 	#region state manip methods
