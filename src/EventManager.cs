@@ -343,8 +343,8 @@ public class EventManager : ISaveable
         int removedCount = (int)bf.Deserialize(file);
         for (int removedIndex = 0; removedIndex < removedCount; removedIndex++)
         {
-            string name = bf.Deserialize(file) as string;
-            Item removedItem = iManager.GetItemTemplate(name);
+            string removedName = bf.Deserialize(file) as string;
+            Item removedItem = iManager.GetItemTemplate(removedName);
             if (removedItem != null)
             {
                 _removedItems.Add(removedItem);
@@ -363,12 +363,12 @@ public class EventManager : ISaveable
         {
             string eName = bf.Deserialize(file) as string;
             int delayCount = (int)bf.Deserialize(file);
-            int pEvCount = 0;
-            for (; pEvCount < _pastEvents.Count; pEvCount++)
+            int pastEventIndex = 0;
+            for (; pastEventIndex < _pastEvents.Count; pastEventIndex++)
             {
-                if (_pastEvents[pEvCount].Event != null && _pastEvents[pEvCount].Event.Name == eName)
+                if (_pastEvents[pastEventIndex].Event != null && _pastEvents[pastEventIndex].Event.Name == eName)
                 {
-                    SurvivalEvent pEvent = _pastEvents[pEvCount].Event;
+                    SurvivalEvent pEvent = _pastEvents[pastEventIndex].Event;
                     _delayedEffectEvents.Add(pEvent);
                     for (int i = 0; i < delayCount; i++)
                     {
@@ -383,7 +383,7 @@ public class EventManager : ISaveable
             }        
             // An event that was never recorded (a day-start or day-end event) still has its
             // delays read, so what follows in the save is read in step.
-            for (int i = 0; pEvCount == _pastEvents.Count && i < delayCount; i++)
+            for (int i = 0; pastEventIndex == _pastEvents.Count && i < delayCount; i++)
                 bf.Deserialize(file);
         }
 		// _prevExpeditionChar
@@ -397,9 +397,9 @@ public class EventManager : ISaveable
     private void LoadExpeditionEvents()
     {
         UnityEngine.Object[] expeditionEventResources = Resources.LoadAll("Events/PostExpeditions", typeof(SurvivalEvent));
-        foreach (UnityEngine.Object obj in expeditionEventResources)
+        foreach (UnityEngine.Object resource in expeditionEventResources)
         {
-            SurvivalEvent survEvent = obj as SurvivalEvent;
+            SurvivalEvent survEvent = resource as SurvivalEvent;
             _postExpeditionEventDatabase.Add(survEvent);
         }
 
@@ -408,40 +408,40 @@ public class EventManager : ISaveable
     public void Initialize()
     {
         UnityEngine.Object[] storyEventResources = Resources.LoadAll("Events/Story", typeof(SurvivalEvent));
-        foreach (UnityEngine.Object obj in storyEventResources)
+        foreach (UnityEngine.Object resource in storyEventResources)
         {
-            SurvivalEvent survEvent = obj as SurvivalEvent;
+            SurvivalEvent survEvent = resource as SurvivalEvent;
             _storyEventDatabase.Add(survEvent);
 
         }
         PreInitializeEvents(_storyEventDatabase);
         UnityEngine.Object[] eventResources = Resources.LoadAll("Events/Regular", typeof(SurvivalEvent));
-        foreach (UnityEngine.Object obj in eventResources)
+        foreach (UnityEngine.Object resource in eventResources)
         {
-            SurvivalEvent survEvent = obj as SurvivalEvent;
+            SurvivalEvent survEvent = resource as SurvivalEvent;
             _decisionEventDatabase.Add(survEvent);
         }
         PreInitializeEvents(_decisionEventDatabase);
         LoadExpeditionEvents();
         UnityEngine.Object[] peaceEventResources = Resources.LoadAll("Events/Peace", typeof(SurvivalEvent));
-        foreach (UnityEngine.Object obj in peaceEventResources)
+        foreach (UnityEngine.Object resource in peaceEventResources)
         {
-            SurvivalEvent survEvent = obj as SurvivalEvent;
+            SurvivalEvent survEvent = resource as SurvivalEvent;
             _peaceEventDatabase.Add(survEvent);
         }        
         UnityEngine.Object[] absEventResources = Resources.LoadAll("Events/Absence", typeof(SurvivalEvent));
-        foreach (UnityEngine.Object obj in absEventResources)
+        foreach (UnityEngine.Object resource in absEventResources)
         {
-            SurvivalEvent survEvent = obj as SurvivalEvent;
+            SurvivalEvent survEvent = resource as SurvivalEvent;
             _absenceEventDatabase.Add(survEvent);
         }
         string customEventsPath = GameSessionData.Instance.CustomEventsPath;
         if (!string.IsNullOrEmpty(customEventsPath))
         {
             UnityEngine.Object[] customEventResources = Resources.LoadAll(customEventsPath, typeof(SurvivalEvent));
-            foreach (UnityEngine.Object obj in customEventResources)
+            foreach (UnityEngine.Object resource in customEventResources)
             {
-                SurvivalEvent survEvent = obj as SurvivalEvent;
+                SurvivalEvent survEvent = resource as SurvivalEvent;
                 _customEvents.Add(survEvent);
             }
             PreInitializeEvents(_customEvents);
@@ -643,8 +643,8 @@ public class EventManager : ISaveable
 
     private void OnDayEnd()
     {
-        SurvivalEvent onDayStart = FindEvent("OnDayEnd");
-        ExecuteEvent(onDayStart, this.SurvivalControl.Data.DaysSurvived, false, true);
+        SurvivalEvent onDayEnd = FindEvent("OnDayEnd");
+        ExecuteEvent(onDayEnd, this.SurvivalControl.Data.DaysSurvived, false, true);
     }
 
     public bool IsEventScheduled(string name)
@@ -1166,7 +1166,7 @@ public class EventManager : ISaveable
 
     public int ExecuteDelayedEffectEvents()
     {
-        int roll = 0;
+        int executedEffects = 0;
         for (int i = 0; i < _delayedEffectEvents.Count; i++)
         {
             SurvivalEvent ev = _delayedEffectEvents[i];
@@ -1184,7 +1184,7 @@ public class EventManager : ISaveable
                 int delay = GameSessionData.Instance.DaysSurvived - day;
                 if (ev.CanStillExecuteDelayed(delay))
                 {
-                    roll += ev.ExecuteDelayed(delay, false);
+                    executedEffects += ev.ExecuteDelayed(delay, false);
                 }
                 else
                 {
@@ -1193,7 +1193,7 @@ public class EventManager : ISaveable
                 }
             }
         }
-        return roll;
+        return executedEffects;
     }
 
     public int ExecuteEvent(SurvivalEvent e, int currentDay, bool postRun = false, bool useDescriptionIfEffects = false, bool protection = false, bool forceInitialize = false)
@@ -1302,13 +1302,13 @@ public class EventManager : ISaveable
             {
                 _pastEvents.Add(new PastEvent(e, success, currentDay, e.RemoveAfterUse));
             }
-            int roll = e.Execute(success, _lastItemUsed == null ? null : _lastItemUsed.SurvivalName, _lastItemUsedFood, _lastItemUsedWater, lastUsedUpAnItemForQuest, useDescriptionIfEffects, protection);
+            int executedEffects = e.Execute(success, _lastItemUsed == null ? null : _lastItemUsed.SurvivalName, _lastItemUsedFood, _lastItemUsedWater, lastUsedUpAnItemForQuest, useDescriptionIfEffects, protection);
             e.PostExecute(_lastItemUsed == null ? null : _lastItemUsed.SurvivalName);
             if (e.HasDelayedEffects())
             {
                 _delayedEffectEvents.Add(e);
             }
-            return roll;
+            return executedEffects;
         }
         return 0;
     }
@@ -1401,40 +1401,40 @@ public class EventManager : ISaveable
 
     public SurvivalEvent SelectNextEvent(List<SurvivalEvent> events, bool conditionCheck, Item itemRequired = null, int prevEventsTested = 3)
     {
-        bool checkForecedEvent = true;
+        bool checkPreviousEvents = true;
 
         if (_pastEvents.Count == 0)
         {
             // No previous events to check against
-            checkForecedEvent = false;
+            checkPreviousEvents = false;
         }
 
         if (events != null && events.Count > 0)
         {
-            int attempts = 0;
+            int wrapArounds = 0;
             int currentDay = this.SurvivalControl.Data.DaysSurvived;
-            int maxAttempts = 0;
+            int eventsTried = 0;
             bool selected = false;
             int ridx = UnityEngine.Random.Range(0, events.Count);
             while (!selected)
             {
-                bool itemReq = (itemRequired == null);
-                if (!itemReq)
+                bool itemRequirementMet = (itemRequired == null);
+                if (!itemRequirementMet)
                 {
                     for (int j = 0; j < events[ridx].ItemCount; j++)
                     {
                         if (events[ridx].GetItem(j) == itemRequired.SurvivalName)
                         {
-                            itemReq = true;
+                            itemRequirementMet = true;
                             break;
                         }
                     }
                 }
-                if ((checkForecedEvent && TestPreviousEvents(prevEventsTested, events[ridx])) || !checkForecedEvent)
+                if ((checkPreviousEvents && TestPreviousEvents(prevEventsTested, events[ridx])) || !checkPreviousEvents)
                 {
                     if (!conditionCheck || events[ridx].Test(events[ridx], null, currentDay))
                     {
-                        if (itemReq && events[ridx].CanBeRandomlyChosen)
+                        if (itemRequirementMet && events[ridx].CanBeRandomlyChosen)
                         {
                             SurvivalEvent e = events[ridx];
                             if (e.RemoveAfterUse)
@@ -1446,9 +1446,9 @@ public class EventManager : ISaveable
                     }
                 }
                 ridx++;
-                maxAttempts++;
+                eventsTried++;
 
-                if (maxAttempts >= events.Count)
+                if (eventsTried >= events.Count)
                 {
                     // No attempt succeeded, don't check it anymore!
                     break;
@@ -1457,8 +1457,8 @@ public class EventManager : ISaveable
                 if (ridx >= events.Count)
                 {
                     ridx = 0;
-                    attempts++;
-                    if (attempts > 1)
+                    wrapArounds++;
+                    if (wrapArounds > 1)
                     {
                         break;
                     }
