@@ -528,9 +528,9 @@ public class EventManager : ISaveable
             sortedOnPriority.Sort(
             delegate(TextEntry x, TextEntry y)
             {
-                int xDay = int.Parse(x.GetParam(0));
-                int yDay = int.Parse(y.GetParam(0));
-                return xDay.CompareTo(yDay);
+                int xIndex = int.Parse(x.GetParam(0));
+                int yIndex = int.Parse(y.GetParam(0));
+                return xIndex.CompareTo(yIndex);
             });
         }
         return sortedOnPriority.ToArray();
