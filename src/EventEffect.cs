@@ -258,40 +258,29 @@ public class EventEffect
 
 	public bool Test(SurvivalEvent parentEvent, string itemUsed = null, bool itemsRemoved = false)
 	{
-		bool? flag = default(bool?);
+		bool? result = default(bool?);
 		for (int i = 0; i < _conditions.Count; i++)
 		{
-			bool flag2 = _conditions[i].Test(parentEvent, itemUsed, itemsRemoved);
-			if (!flag.HasValue)
+			bool passed = _conditions[i].Test(parentEvent, itemUsed, itemsRemoved);
+			if (!result.HasValue)
 			{
-				flag = flag2;
+				result = passed;
 			}
 			// Non-exclusive conditions act as an OR with the running result, so one pass is enough
 			// to satisfy them.
 			if (!_conditions[i].ExclusiveCondition)
 			{
-				bool? flag3 = flag;
-				bool flag4;
-				if (flag2)
-				{
-					flag4 = true;
-				}
-				else
-				{
-					bool? flag5 = flag3;
-					flag4 = flag5.GetValueOrDefault();
-				}
-				flag = flag4;
+				result = passed || result.GetValueOrDefault();
 			}
 			else
 			{
 				// An exclusive condition works as a hard AND. Any failure ends the test at once,
 				// whatever earlier conditions returned.
-				if (!flag2)
+				if (!passed)
 				{
 					return false;
 				}
-				flag = flag2;
+				result = passed;
 			}
 		}
 		// Returns true when there are no conditions. Otherwise the result is the last value left
@@ -299,7 +288,7 @@ public class EventEffect
 		// running value, which starts as the first condition's result. A failing exclusive
 		// condition rejects the whole effect at once. Example: conditions [fail, pass] give true,
 		// and [pass, fail] also give true.
-		return !flag.HasValue || (flag.GetValueOrDefault() == true && flag.HasValue);
+		return result ?? true;
 	}
 
 	public bool Execute(bool otherEventsAlreadyExecuted, bool protection = false)
