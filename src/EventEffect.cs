@@ -348,7 +348,7 @@ public class EventEffect
 			_skipTarget = false;
 			break;
 		}
-		bool flag = _canBeRunOnExpeditionChars;
+		bool allowExpeditionChars = _canBeRunOnExpeditionChars;
 		// GameObject.Find runs before the placeholder names are resolved. A scene object that
 		// happens to be named like a placeholder would be taken as the target and bypass the
 		// substitution below.
@@ -359,9 +359,9 @@ public class EventEffect
 			{
 				// This overwrites _target permanently. Later runs of this effect target the same
 				// character by name instead of resolving the placeholder again. Expedition
-				// characters are allowed for this run only, through the local flag.
+				// characters are allowed for this run only, through allowExpeditionChars.
 				_target = SurvivalControl.TheEventManager.CurrentExpeditionChar.Name;
-				flag = true;
+				allowExpeditionChars = true;
 			}
 			else if (_target == "ANY_CHAR_IN_SHELTER")
 			{
@@ -422,7 +422,7 @@ public class EventEffect
 					return false;
 				}
 			}
-			else if ((_action != EEventEffectAction.HIDE && _action != EEventEffectAction.SHOW) && ((character.AwayOnExpedition && !flag) || character.Dead))
+			else if ((_action != EEventEffectAction.HIDE && _action != EEventEffectAction.SHOW) && ((character.AwayOnExpedition && !allowExpeditionChars) || character.Dead))
 			{
 				return false;
 			}
@@ -950,20 +950,20 @@ public class EventEffect
 		GameSessionData data = SurvivalControl.Data;
 		EventManager theEventManager = SurvivalControl.TheEventManager;
 		ItemManager theItemManager = SurvivalControl.TheItemManager;
-		int num = 0;
+		int removedCount = 0;
 		// This removes up to _value items and stops early once the store runs out. It succeeds if
 		// at least one item was removed, so a _value of 0 or less always fails.
 		for (int i = 0; i < _value; i++)
 		{
-			string text = data.RemoveRandomItem();
-			if (string.IsNullOrEmpty(text))
+			string itemName = data.RemoveRandomItem();
+			if (string.IsNullOrEmpty(itemName))
 			{
 				break;
 			}
-			num++;
-			theEventManager.AddRemovedItem(theItemManager.GetItemTemplate(text));
+			removedCount++;
+			theEventManager.AddRemovedItem(theItemManager.GetItemTemplate(itemName));
 		}
-		return num > 0;
+		return removedCount > 0;
 	}
 
 	private bool RemoveDamagedItem()
@@ -1003,27 +1003,27 @@ public class EventEffect
 	{
 		if (_target == "ALL_CHARS_IN_SHELTER")
 		{
-			bool flag = Convert.ToBoolean(_value);
+			bool tired = Convert.ToBoolean(_value);
 			for (int i = 0; i < SurvivalControl.TheCharacterManager.GetCharacters(false).Count; i++)
 			{
 				Character character = SurvivalControl.TheCharacterManager.GetCharacters(false)[i];
 				// The all-shelter forms change only characters whose state differs, yet always
 				// return true. The single-target form returns true only when the state actually
 				// changed.
-				if (flag != character.Tired)
+				if (tired != character.Tired)
 				{
-					character.SetTired(flag, true, true);
+					character.SetTired(tired, true, true);
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null)
 		{
-			bool flag2 = Convert.ToBoolean(_value);
-			if (flag2 != character2.Tired)
+			bool tired = Convert.ToBoolean(_value);
+			if (tired != targetCharacter.Tired)
 			{
-				character2.SetTired(flag2, true, true);
+				targetCharacter.SetTired(tired, true, true);
 				return true;
 			}
 		}
@@ -1034,24 +1034,24 @@ public class EventEffect
 	{
 		if (_target == "ALL_CHARS_IN_SHELTER")
 		{
-			bool flag = Convert.ToBoolean(_value);
+			bool crazy = Convert.ToBoolean(_value);
 			for (int i = 0; i < SurvivalControl.TheCharacterManager.GetCharacters(false).Count; i++)
 			{
 				Character character = SurvivalControl.TheCharacterManager.GetCharacters(false)[i];
-				if (flag != character.Crazy)
+				if (crazy != character.Crazy)
 				{
-					character.SetCrazy(flag, true, true);
+					character.SetCrazy(crazy, true, true);
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null)
 		{
-			bool flag2 = Convert.ToBoolean(_value);
-			if (flag2 != character2.Crazy)
+			bool crazy = Convert.ToBoolean(_value);
+			if (crazy != targetCharacter.Crazy)
 			{
-				character2.SetCrazy(flag2, true, true);
+				targetCharacter.SetCrazy(crazy, true, true);
 				return true;
 			}
 		}
@@ -1098,9 +1098,9 @@ public class EventEffect
 
 	private bool SetGone(bool protection)
 	{
-		bool flag = Convert.ToBoolean(_value);
+		bool gone = Convert.ToBoolean(_value);
 		// Protection blocks only making a character gone. Bringing one back still runs.
-		if (protection && flag)
+		if (protection && gone)
 		{
 			return false;
 		}
@@ -1113,15 +1113,15 @@ public class EventEffect
 				// can only set the gone state. It reports success even when nobody changed.
 				if (!character.Dead && !character.Gone && !character.AwayOnExpedition)
 				{
-					character.SetGone(flag);
+					character.SetGone(gone);
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null && !character2.Dead && !character2.AwayOnExpedition && flag != character2.Gone)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null && !targetCharacter.Dead && !targetCharacter.AwayOnExpedition && gone != targetCharacter.Gone)
 		{
-			character2.SetGone(flag);
+			targetCharacter.SetGone(gone);
 			return true;
 		}
 		return false;
@@ -1129,23 +1129,23 @@ public class EventEffect
 
 	private bool SetSick()
 	{
-		bool flag = Convert.ToBoolean(_value);
+		bool sick = Convert.ToBoolean(_value);
 		if (_target == "ALL_CHARS_IN_SHELTER")
 		{
 			for (int i = 0; i < SurvivalControl.TheCharacterManager.GetCharacters(false).Count; i++)
 			{
 				Character character = SurvivalControl.TheCharacterManager.GetCharacters(false)[i];
-				if (flag != character.Sick)
+				if (sick != character.Sick)
 				{
-					character.SetSick(flag, true, true);
+					character.SetSick(sick, true, true);
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null && flag != character2.Sick)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null && sick != targetCharacter.Sick)
 		{
-			character2.SetSick(flag, true, true);
+			targetCharacter.SetSick(sick, true, true);
 			return true;
 		}
 		return false;
@@ -1173,24 +1173,24 @@ public class EventEffect
 	{
 		if (_target == "ALL_CHARS_IN_SHELTER")
 		{
-			bool flag = Convert.ToBoolean(_value);
+			bool hurt = Convert.ToBoolean(_value);
 			for (int i = 0; i < SurvivalControl.TheCharacterManager.GetCharacters(false).Count; i++)
 			{
 				Character character = SurvivalControl.TheCharacterManager.GetCharacters(false)[i];
-				if (flag != character.Hurt)
+				if (hurt != character.Hurt)
 				{
-					character.Hurt = flag;
+					character.Hurt = hurt;
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null)
 		{
-			bool flag2 = Convert.ToBoolean(_value);
-			if (flag2 != character2.Hurt)
+			bool hurt = Convert.ToBoolean(_value);
+			if (hurt != targetCharacter.Hurt)
 			{
-				character2.Hurt = flag2;
+				targetCharacter.Hurt = hurt;
 				return true;
 			}
 		}
@@ -1201,24 +1201,24 @@ public class EventEffect
 	{
 		if (_target == "ALL_CHARS_IN_SHELTER")
 		{
-			bool flag = Convert.ToBoolean(_value);
+			bool fatigued = Convert.ToBoolean(_value);
 			for (int i = 0; i < SurvivalControl.TheCharacterManager.GetCharacters(false).Count; i++)
 			{
 				Character character = SurvivalControl.TheCharacterManager.GetCharacters(false)[i];
-				if (flag != character.Fatigued)
+				if (fatigued != character.Fatigued)
 				{
-					character.Fatigued = flag;
+					character.Fatigued = fatigued;
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null)
 		{
-			bool flag2 = Convert.ToBoolean(_value);
-			if (flag2 != character2.Fatigued)
+			bool fatigued = Convert.ToBoolean(_value);
+			if (fatigued != targetCharacter.Fatigued)
 			{
-				character2.Fatigued = flag2;
+				targetCharacter.Fatigued = fatigued;
 				return true;
 			}
 		}
@@ -1246,24 +1246,24 @@ public class EventEffect
 	{
 		if (_target == "ALL_CHARS_IN_SHELTER")
 		{
-			bool flag = Convert.ToBoolean(_value);
+			bool special = Convert.ToBoolean(_value);
 			for (int i = 0; i < SurvivalControl.TheCharacterManager.GetCharacters(false).Count; i++)
 			{
 				Character character = SurvivalControl.TheCharacterManager.GetCharacters(false)[i];
-				if (flag != character.Special)
+				if (special != character.Special)
 				{
-					character.Special = flag;
+					character.Special = special;
 				}
 			}
 			return true;
 		}
-		Character character2 = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
-		if (character2 != null)
+		Character targetCharacter = SurvivalControl.TheCharacterManager.GetCharacter(_target, false);
+		if (targetCharacter != null)
 		{
-			bool flag2 = Convert.ToBoolean(_value);
-			if (flag2 != character2.Special)
+			bool special = Convert.ToBoolean(_value);
+			if (special != targetCharacter.Special)
 			{
-				character2.Special = flag2;
+				targetCharacter.Special = special;
 				return true;
 			}
 		}
