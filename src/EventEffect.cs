@@ -65,7 +65,7 @@ public class EventEffect
 			if (!_survivalControl)
 			{
 				_survivalControl = GlobalTools.GetController<SurvivalControl>();
-				if ((bool)_survivalControl)
+				if (_survivalControl)
 				{
 					_survivalControl.onDestroy += delegate
 					{
