@@ -96,7 +96,7 @@ public class ConclusionControl : MonoBehaviour
         DeviceChange.OnOrientationChange -= DeviceChange_OnOrientationChange;
     }
 
-    private void DeviceChange_OnOrientationChange(DeviceOrientation obj)
+    private void DeviceChange_OnOrientationChange(DeviceOrientation orientation)
     {
     }
 
@@ -368,27 +368,27 @@ public class ConclusionControl : MonoBehaviour
                 // last colon at index 13, so the split point is 15, giving the label "Days
                 // survived: " and the value "12". If there is no colon, the split point is 1. If
                 // the colon is the last character, Substring throws.
-                int lastIndexOfColon = finalStr.LastIndexOf(':') + 2;
-                string value = finalStr.Substring(lastIndexOfColon, finalStr.Length - lastIndexOfColon);
-                finalStr = finalStr.Substring(0, lastIndexOfColon);
-                Text text = null;
-                Text numerator = null;
+                int splitIndex = finalStr.LastIndexOf(':') + 2;
+                string value = finalStr.Substring(splitIndex, finalStr.Length - splitIndex);
+                finalStr = finalStr.Substring(0, splitIndex);
+                Text labelField = null;
+                Text valueField = null;
                 if (column == 0)
                 {
-                    text = _conclusionLeftLabel;
-                    numerator = _conclusionLeftValue;
+                    labelField = _conclusionLeftLabel;
+                    valueField = _conclusionLeftValue;
                 }
                 else
                 {
-                    text = _conclusionRightLabel;
-                    numerator = _conclusionRightValue;
+                    labelField = _conclusionRightLabel;
+                    valueField = _conclusionRightValue;
                 }
                 // Every record adds exactly one "\n" to its label text and one to its value text,
                 // so label and value lines stay aligned row by row.
-                text.text += finalStr;
-                text.text += "\n";
-                numerator.text += value;
-                numerator.text += "\n";
+                labelField.text += finalStr;
+                labelField.text += "\n";
+                valueField.text += value;
+                valueField.text += "\n";
             }
         }
     }
