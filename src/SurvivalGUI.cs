@@ -165,8 +165,8 @@ public class SurvivalGUI : ISaveable
     {
         FanOn = (bool)bf.Deserialize(file);
 
-        var visibleCount = (int)bf.Deserialize(file);
-        for (var i = 0; i < visibleCount; i++)
+        var childCount = (int)bf.Deserialize(file);
+        for (var i = 0; i < childCount; i++)
         {
             var name = bf.Deserialize(file) as string;
             var visible = (bool)bf.Deserialize(file);
@@ -236,9 +236,9 @@ public class SurvivalGUI : ISaveable
     {
         for (var i = 0; i < _rationChars.Length; i++)
         {
-            var propChar = _rationChars[i].GetComponent<RationsCharacter>();
-            if (propChar != null && SurvivalControl.TheRationManager.MedkitTarget != propChar.DecisionChar)
-                propChar.DeactivateMedkit();
+            var rationChar = _rationChars[i].GetComponent<RationsCharacter>();
+            if (rationChar != null && SurvivalControl.TheRationManager.MedkitTarget != rationChar.DecisionChar)
+                rationChar.DeactivateMedkit();
         }
     }
 
@@ -770,22 +770,22 @@ public class SurvivalGUI : ISaveable
             var fullHeight = _statusPagesLabels[0].ContentSize.y;
             var viewHeight = sliderHeight;
 
-            var a = 1; // We have the first one anyway
+            var pageCount = 1; // We have the first one anyway
 
             _statusText.Remove(0, _statusText.Length);
             _statusText.Append(_currentStatusText);
 
             var breaks = 0;
-            var p = _currentStatusText.Length - "<br>".Length*3; // We know that the last break is not used in counting
-            if (p > 0)
+            var searchIndex = _currentStatusText.Length - "<br>".Length*3; // We know that the last break is not used in counting
+            if (searchIndex > 0)
             {
                 var index = -1;
                 var prevIndex = -1;
-                while ((index = _currentStatusText.IndexOf("<br>", p)) >= 0)
+                while ((index = _currentStatusText.IndexOf("<br>", searchIndex)) >= 0)
                 {
                     if (index != prevIndex)
                         breaks++;
-                    p += "<br>".Length;
+                    searchIndex += "<br>".Length;
                     prevIndex = index;
                 }
             }
@@ -794,7 +794,7 @@ public class SurvivalGUI : ISaveable
             // We discount the last double <br> from the height count
             fullHeight -= _statusPagesLabels[0].FontSize*breaks;
 
-            while (a <= 100)
+            while (pageCount <= 100)
             {
                 if (fullHeight <= viewHeight)
                 {
@@ -807,7 +807,7 @@ public class SurvivalGUI : ISaveable
                     break;
                 }
                 viewHeight += sliderHeight;
-                a++;
+                pageCount++;
             }
 
             if (!string.IsNullOrEmpty(append))
@@ -822,7 +822,7 @@ public class SurvivalGUI : ISaveable
             for (var i = 0; i < _statusPagesLabels.Length; i++)
                 _statusPagesLabels[i].Text = _currentStatusText;
 
-            _statusPages = a + pageAppend;
+            _statusPages = pageCount + pageAppend;
 
         }
     }
@@ -850,8 +850,8 @@ public class SurvivalGUI : ISaveable
 
     public void SetRationText(string text)
     {
-        var tl = _rationPanel.Find("TextLabel") as dfRichTextLabel;
-        tl.Text = text;
+        var textLabel = _rationPanel.Find("TextLabel") as dfRichTextLabel;
+        textLabel.Text = text;
 
     }
 
@@ -1068,7 +1068,7 @@ public class SurvivalGUI : ISaveable
     public void UpdateHat(bool show, List<CharBodyPartData> hatSlots, GameUnlock hat, string charId)
     {
         var decal = (hat == null) ? null : new StringBuilder(hat.Id + "_"+charId+"_");
-        var listeningString = (hat == null) ? null : decal.ToString();
+        var spritePrefix = (hat == null) ? null : decal.ToString();
         for (var i = 0; i < hatSlots.Count; i++)
         {
             var spr = hatSlots[i].Handle.GetComponent<dfSprite>();
@@ -1080,7 +1080,7 @@ public class SurvivalGUI : ISaveable
             {
                 spr.Atlas = GetAdditionalContentAtlas(hat.GetParameter("atlas"));
                 spr.SpriteName = decal.Append(hatSlots[i].DecorSuffix).ToString();
-                decal.Remove(listeningString.Length, decal.Length - listeningString.Length);
+                decal.Remove(spritePrefix.Length, decal.Length - spritePrefix.Length);
             
             }
         }
