@@ -554,14 +554,14 @@ public class SurvivalGUI : ISaveable
         EnableInteractionLayer(false, false);
     }
 
-    public void EnableInteractionLayer(bool enable, bool flag)
+    public void EnableInteractionLayer(bool enable, bool rememberState)
     {
         if (enable && SurvivalControl.InteractionLock) return;
         if (_interactionLayer != null) _interactionLayer.gameObject.SetActive(enable);
-        if (flag) _interactionLayerActive = enable;
+        if (rememberState) _interactionLayerActive = enable;
     }
 
-    public void ShowJournalTemp(bool show, SurvivalControl.CustomAction a = null)
+    public void ShowJournalTemp(bool show, SurvivalControl.CustomAction action = null)
     {
         if (_journalTransitioning) return;
 
@@ -570,24 +570,24 @@ public class SurvivalGUI : ISaveable
             if (_journalHiddenTemp)
             {
                 _journalHiddenTemp = false;
-                SurvivalControl.InvokeShowJournalTemp(a);
+                SurvivalControl.InvokeShowJournalTemp(action);
                 EnableInteractionLayer(false, true);
             }
         }
         else if (!_journalHiddenTemp)
         {
             _journalHiddenTemp = true;
-            SurvivalControl.InvokeHideJournalTemp(a);
+            SurvivalControl.InvokeHideJournalTemp(action);
             EnableInteractionLayer(true, true);
         }
     }
 
-    public IEnumerator TransitionJournalTemp(SurvivalControl.CustomAction a)
+    public IEnumerator TransitionJournalTemp(SurvivalControl.CustomAction action)
     {
         _journalTransitioning = true;
         yield return new WaitForSeconds(1.0f);
         _journalTransitioning = false;
-        if (a != null) a();
+        if (action != null) action();
     }
 
     public void ShowTimer(bool show)
@@ -1029,13 +1029,12 @@ public class SurvivalGUI : ISaveable
             {
                 if (!string.IsNullOrEmpty(val))
                 {
-                    var resolution = Object.FindObjectOfType<ResolutionHandler>();
                     tooltip.Text = val;
                     var tooltipOffset = new Vector2(0, tooltip.Height + 25f);
 
                     tooltipOffset += offset;
                     var manager = tooltip.GetManager();
-                    position = tooltip.GetManager().ScreenToGui(position) - tooltipOffset;
+                    position = manager.ScreenToGui(position) - tooltipOffset;
                     if (position.y < 0f)
                         position.y = 0f;
 
