@@ -125,7 +125,7 @@ public class SurvivalInteraction
 	/// </summary>
 	public void Run(StringBuilder s1, StringBuilder s2)
 	{
-		string text = string.Empty;
+		string result = string.Empty;
 
 		this._timesRan++;
 
@@ -178,7 +178,7 @@ public class SurvivalInteraction
 				KillFly(this);
 				break;
 			case ESurvivalInteractionType.GET_RANDOM_TEXT:
-				text = GetRandomText(this);
+				result = GetRandomText(this);
 				break;
             case ESurvivalInteractionType.CHANGE_HAT:
                 ChangeHat(this, this._parameters);
@@ -192,16 +192,16 @@ public class SurvivalInteraction
 
         // Only a non-empty result replaces LastResult, so the interactor keeps showing the
         // previous text when a run yields nothing.
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(result))
         {
-            this._lastResult = text;
+            this._lastResult = result;
         }
 
 		// With standard processing off, the text is still stored in LastResult but not appended to
 		// the tooltip body.
-		if (this._standardProcessing && !string.IsNullOrEmpty(text))
+		if (this._standardProcessing && !string.IsNullOrEmpty(result))
 		{
-			s2.Append(text);
+			s2.Append(result);
 		}
 	}
 
@@ -269,10 +269,10 @@ public class SurvivalInteraction
 		if (interaction.TextData != null)
 		{
 			TextEntry randomText = interaction.TextData.GetRandomText();
-			string value = Settings.Data.LocalizationManager.GetValue(randomText.Text);
-            if (value == interaction.LastResult && interaction.TextData.HasOtherText(value))
+			string localizedText = Settings.Data.LocalizationManager.GetValue(randomText.Text);
+            if (localizedText == interaction.LastResult && interaction.TextData.HasOtherText(localizedText))
                 return GetRandomText(interaction);
-            return value;
+            return localizedText;
 		}
 		return string.Empty;
 	}
@@ -439,37 +439,36 @@ public class SurvivalInteraction
 		// run on day 7 plays "def".
 		if (ValidateParameters(parameters, false, 1, 9999))
 		{
-			string text = parameters[0];
-			string value = text;
+			string clipName = parameters[0];
 			int daysSurvived = SurvivalControl.Data.DaysSurvived;
-			int num = 0;
-			int num2 = 2;
-			int num3 = 3;
+			int tripleIndex = 0;
+			int divisorIndex = 2;
+			int tripleSize = 3;
 			// Guarantees that both the divisor and the run count exist for the current triple.
-			while (parameters.Length > num2 + 1)
+			while (parameters.Length > divisorIndex + 1)
 			{
-				int num4 = 0;
+				int divisor = 0;
 				// The positive check keeps the modulo from dividing by zero.
-				if (int.TryParse(parameters[num2], out num4) && num4 > 0 && daysSurvived % num4 == 0)
+				if (int.TryParse(parameters[divisorIndex], out divisor) && divisor > 0 && daysSurvived % divisor == 0)
 				{
-					int num5 = 0;
-					if (int.TryParse(parameters[num2 + 1], out num5) && interaction.TimesRanToday == num5)
+					int requiredRuns = 0;
+					if (int.TryParse(parameters[divisorIndex + 1], out requiredRuns) && interaction.TimesRanToday == requiredRuns)
 					{
-						value = parameters[num2 - 1];
-						// num is the triple's index. It is recorded only the first time that
+						clipName = parameters[divisorIndex - 1];
+						// tripleIndex is the triple's index. It is recorded only the first time that
 						// broadcast plays.
-						if (!Settings.Data.PlayerProfile.TestRecordBitfield("Pankrowa", num))
+						if (!Settings.Data.PlayerProfile.TestRecordBitfield("Pankrowa", tripleIndex))
 						{
-							Settings.Data.PlayerProfile.AddRecordBitfield("Pankrowa", num);
-							int num6 = 0;
+							Settings.Data.PlayerProfile.AddRecordBitfield("Pankrowa", tripleIndex);
+							int allBroadcastsDigits = 0;
 							// With 1 + 3k parameters this is k. For 7 parameters, 7 / 3 = 2, so
-							// num6 = 1 + 10 = 11.
-							int num7 = parameters.Length / num3;
-							for (int i = 0; i < num7; i++)
+							// allBroadcastsDigits = 1 + 10 = 11.
+							int tripleCount = parameters.Length / tripleSize;
+							for (int i = 0; i < tripleCount; i++)
 							{
-								num6 += (int)Mathf.Pow(10f, (float)i);
+								allBroadcastsDigits += (int)Mathf.Pow(10f, i);
 							}
-							if (Settings.Data.PlayerProfile.TestRecordBitfieldValue("Pankrowa", num6))
+							if (Settings.Data.PlayerProfile.TestRecordBitfieldValue("Pankrowa", allBroadcastsDigits))
 							{
 								Settings.Data.PlayerProfile.UnlockAchievement("ACH_PAN_KROWA");
 							}
@@ -478,12 +477,12 @@ public class SurvivalInteraction
 						break;
 					}
 				}
-				num2 += num3;
-				num++;
+				divisorIndex += tripleSize;
+				tripleIndex++;
 			}
-			if (!string.IsNullOrEmpty(value))
+			if (!string.IsNullOrEmpty(clipName))
 			{
-				AudioSource audioSource = GlobalTools.PlaySound(value, false, 0f, float.MaxValue, float.MaxValue, null);
+				AudioSource audioSource = GlobalTools.PlaySound(clipName, false, 0f, float.MaxValue, float.MaxValue, null);
 				if (audioSource != null)
 				{
 					interaction.Delay = audioSource.clip.length;
