@@ -205,13 +205,13 @@ public class SurvivalInteractor : MonoBehaviour
 					// moves on to the next bound item.
 					if (this._bindedItemsChildrenTest)
 					{
-						foreach (dfControl current in this._bindedItemsChilder[i]._bindedItems)
+						foreach (dfControl child in this._bindedItemsChilder[i]._bindedItems)
 						{
-							if (current && current.IsVisible)
+							if (child && child.IsVisible)
 							{
-								if (!string.IsNullOrEmpty(current.Tooltip))
+								if (!string.IsNullOrEmpty(child.Tooltip))
 								{
-									item = current;
+									item = child;
 								}
 								return true;
 							}
@@ -230,8 +230,8 @@ public class SurvivalInteractor : MonoBehaviour
 
 	public bool Interact(bool primaryInteraction, Vector2 position)
 	{
-		dfControl dfControl = null;
-		if (this.IsAvailable(ref dfControl))
+		dfControl item = null;
+		if (this.IsAvailable(ref item))
 		{
 			// The builders are reused across clicks, so they must be emptied first.
 			if (this._textBuilder1.Length > 0)
@@ -242,9 +242,9 @@ public class SurvivalInteractor : MonoBehaviour
 			{
 				this._textBuilder2.Remove(0, this._textBuilder2.Length);
 			}
-			if (dfControl != null && !string.IsNullOrEmpty(dfControl.Tooltip))
+			if (item != null && !string.IsNullOrEmpty(item.Tooltip))
 			{
-				this._textBuilder1.Append(Settings.Data.LocalizationManager.GetValue(dfControl.Tooltip));
+				this._textBuilder1.Append(Settings.Data.LocalizationManager.GetValue(item.Tooltip));
 			}
 			if (!string.IsNullOrEmpty(this._customText))
 			{
