@@ -323,32 +323,30 @@ public class SurvivalEvent: ScriptableObject {
         bool? result = null;
         int conditionCount = 0;
         for (int i = 0; i < _conditions.Count; i++) {
-            bool res = _conditions[i].Test(parentEvent, itemUsed);
+            bool passed = _conditions[i].Test(parentEvent, itemUsed);
 
             // result starts as the first condition's outcome, whether or not that condition is
             // exclusive.
             if (result == null)  // first condition we test
-                result = res;
+                result = passed;
             
             // A failing exclusive condition rejects the event immediately. Exclusive conditions
             // never change result or conditionCount.
             if(_conditions[i].ExclusiveCondition) {
-                if (res == false)
+                if (passed == false)
                     return false;
             } else {
                 if (conditionCount == 0) {
                     // first condition we're evaluating
-                    var lastValue = result;
                     // For the first non-exclusive condition, a false outcome sets result to false,
                     // and a true outcome keeps the earlier value.
-                    result = res == true ? lastValue : false;
+                    result = passed == true ? result : false;
                 } else {
                     // not first
-                    var lastValue = result;
                     // After that, any true non-exclusive condition makes result true. For example,
                     // non-exclusive A=false then B=true gives false and then true, so the event
                     // passes.
-                    result = res == true ? true : lastValue;
+                    result = passed == true ? true : result;
                 }
 
                 conditionCount++;
@@ -987,8 +985,8 @@ public class SurvivalEvent: ScriptableObject {
         List<string> ret = new List<string>();
 
         if(_conditions != null) {
-            foreach(EventCondition item in _conditions) {
-                ret.Add(item.GetStr());
+            foreach(EventCondition condition in _conditions) {
+                ret.Add(condition.GetStr());
             }
         }
 
