@@ -529,8 +529,6 @@ public class SurvivalEvent: ScriptableObject {
 
     public int Execute(bool success, string itemUsed, bool foodUsed,  bool waterUsed, bool itemsRemoved, bool useDescriptionIfEffects, bool protection) {
 
-        var gui = SurvivalControl.TheSurvivalGUI;
-
         int executedEvents = 0;
         int texts = 0;
         int iconsInLine = 0;

@@ -86,7 +86,7 @@ public class SurvivalInteractor : MonoBehaviour
 
 	private float _doubleTapTime = 400f;
 
-	Coroutine coubleClickC;
+	Coroutine doubleClickRoutine;
 
 	private void OnMouseDown()
 	{
@@ -99,11 +99,11 @@ public class SurvivalInteractor : MonoBehaviour
 			if (_mouseUp)
 			{
 				// Stops any earlier wait so only one coroutine decides the tap.
-				if (coubleClickC != null)
-					StopCoroutine(coubleClickC);
+				if (doubleClickRoutine != null)
+					StopCoroutine(doubleClickRoutine);
 				
 				this._mouseUp = false;
-				coubleClickC = StartCoroutine(DoubleClick(DateTime.Now));
+				doubleClickRoutine = StartCoroutine(DoubleClick(DateTime.Now));
 			}
 			else
 			{
