@@ -455,8 +455,7 @@ public class SurvivalInteraction
 					if (int.TryParse(parameters[divisorIndex + 1], out requiredRuns) && interaction.TimesRanToday == requiredRuns)
 					{
 						clipName = parameters[divisorIndex - 1];
-						// tripleIndex is the triple's index. It is recorded only the first time that
-						// broadcast plays.
+						// The triple's index is recorded only the first time that broadcast plays.
 						if (!Settings.Data.PlayerProfile.TestRecordBitfield("Pankrowa", tripleIndex))
 						{
 							Settings.Data.PlayerProfile.AddRecordBitfield("Pankrowa", tripleIndex);
